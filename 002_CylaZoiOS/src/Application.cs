@@ -27,7 +27,7 @@ public class Application {
 		public override bool FinishedLaunching(UIApplication app, NSDictionary options)
 		{
 			// Forms must be initialized before subscribing or loading App.
-			Forms.Init();
+			global::Xamarin.Forms.Forms.Init();
 
 
 			// Message "2" forces landscape, "1" portrait, "0" unknown; only messages sent by a

@@ -349,7 +349,7 @@ namespace PDALib {
                     // frame failing the checksum is dropped and returns NONE.
                     if (newByte == 0) { //einde frame
                         if (CheckFrame()) {
-                            if (myDevType == DeviceType.Client) {
+                            if (myDevType == DeviceType.CLIENT) {
                                 retval = ClientDecode();
                             }
                             else {

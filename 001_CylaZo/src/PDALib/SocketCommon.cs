@@ -38,6 +38,13 @@ namespace PDALib
    }
 
    /// <summary>
+   /// CONNECTED is the DataConnection.ConnectionStatus of a running connection.
+   /// </summary>
+   public enum InitSearchStatus {
+      CONNECTED = 1,
+   }
+
+   /// <summary>
    /// NORMAL is zero, so an unset StatusType reads as NORMAL.
    /// </summary>
    public enum StatusType {

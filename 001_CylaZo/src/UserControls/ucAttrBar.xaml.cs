@@ -142,7 +142,7 @@ namespace CylaZo.UserControls
             }
         }
 
-        private void OnValueChanged(object sender, FocusEventArgs e)
+        private void OnValueChanged(object sender, TextChangedEventArgs e)
         {
             // Ignores text that is not yet a number, such as a lone "-" while typing.
             try { Convert.ToDouble(((Entry)sender).Text); }

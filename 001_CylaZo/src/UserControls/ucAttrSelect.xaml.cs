@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using FaroVersion1;
 namespace CylaZo.UserControls
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]

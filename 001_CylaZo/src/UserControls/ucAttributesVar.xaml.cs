@@ -1,5 +1,4 @@
 using System.Runtime;
-using static FaroVersion1.FormComponent;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,4 +1,3 @@
-using CylaZo.DataSources;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using System;

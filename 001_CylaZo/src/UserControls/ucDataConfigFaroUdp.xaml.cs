@@ -12,7 +12,7 @@ namespace CylaZo.UserControls
         // Instance variables
         //*****************************************************************************
         //
-        private UdpFaroDisplay myDataSource;
+        private UdpVelnonorDisplay myDataSource;
         private int myOldPort;
         private string myOldRemoteHost;
         //
@@ -36,11 +36,11 @@ namespace CylaZo.UserControls
             base.Init(dataSource);
 
             // Other connection types leave myDataSource unset, and myListHost too on a first Init.
-            if (dataSource.GetType() != typeof(UdpFaroDisplay))
+            if (dataSource.GetType() != typeof(UdpVelnonorDisplay))
                 return;
 
             // Save the datasource as a local variable
-            myDataSource = (UdpFaroDisplay)dataSource;
+            myDataSource = (UdpVelnonorDisplay)dataSource;
 
             // And save everything we might want to set back to...
             myOldPort = myDataSource.Port;

@@ -1,5 +1,4 @@
 using CylaZo.Forms;
-using CylaZo.Instrument;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using System;

@@ -1,4 +1,3 @@
-using CylaZo.Instrument;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using System;
