@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using CylaZo.UserControls;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.iOS;
+using Xunit;
+
+namespace CylaZo.Tests
+{
+    /// <summary>
+    /// The app started through the iOS head's AppDelegate on the stand-in device, in a fresh
+    /// profile folder; commands are the device's typed commands.
+    /// </summary>
+    sealed class AppOnDevice : IDisposable
+    {
+        public readonly string Folder;
+        public string Screen { get; private set; }
+
+        public AppOnDevice(string folder = null)
+        {
+            Folder = folder ?? Path.Combine(Path.GetTempPath(), "cylazo-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Folder);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Folder);
+            StandInDevice.Launch(new CylaZo.iOS.AppDelegate());
+            Do("wait 100");
+        }
+
+        public string Do(string command)
+        {
+            Screen = StandInDevice.Command(command);
+            Assert.DoesNotContain("error:", Screen);
+            return Screen;
+        }
+
+        /// <summary>Lets the app run until the printed screen matches the pattern.</summary>
+        public string WaitFor(string pattern, int milliseconds = 8000)
+        {
+            DateTime end = DateTime.UtcNow.AddMilliseconds(milliseconds);
+            while (!Regex.IsMatch(Do("wait 100"), pattern))
+            {
+                Assert.True(DateTime.UtcNow < end, "no '" + pattern + "' on the screen:\n" + Screen);
+            }
+            return Screen;
+        }
+
+        /// <summary>The number (#n) of the first printed view whose line contains the text.</summary>
+        public string Number(string text)
+        {
+            Match match = Regex.Match(Screen, "(#\\d+) [^\\n]*" + Regex.Escape(text));
+            Assert.True(match.Success, "no '" + text + "' on the screen:\n" + Screen);
+            return match.Groups[1].Value;
+        }
+
+        public MainPage Main => (MainPage)((NavigationPage)StandInDevice.App.MainPage).RootPage;
+
+        public FDProfile Profile => Main.ProfileMngr.CurrentProfile;
+
+        /// <summary>The tiles of the page on the screen, in their order.</summary>
+        public List<ucVar> Tiles()
+        {
+            List<ucVar> tiles = new List<ucVar>();
+            Collect(Main, tiles);
+            return tiles;
+        }
+
+        static void Collect(Element element, List<ucVar> tiles)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+            {
+                return;
+            }
+            if (element is ucVar tile)
+            {
+                tiles.Add(tile);
+            }
+            foreach (Element child in ((IElementController)element).LogicalChildren)
+            {
+                Collect(child, tiles);
+            }
+        }
+
+        public ucVar Tile(string name) => Tiles().First(t => t.VarName == name);
+
+        /// <summary>A UDP port P on loopback with P + 1 free too, for a display and its server.</summary>
+        public static int FreePortPair()
+        {
+            while (true)
+            {
+                using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                {
+                    int port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+                    if (port < 65535)
+                    {
+                        try
+                        {
+                            using (new UdpClient(port + 1))
+                            {
+                                return port;
+                            }
+                        }
+                        catch (SocketException)
+                        {
+                        }
+                    }
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            foreach (FDProfile profile in Main.ProfileMngr.Profiles)
+            {
+                foreach (DataConnection connection in profile.DataSourceList.Where(c => c != null))
+                {
+                    connection.CloseConnection();
+                }
+            }
+            StandInDevice.Pump(50);
+            Application.Current = null;
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            try
+            {
+                Directory.Delete(Folder, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}
