@@ -255,6 +255,9 @@ namespace CylaZo {
                     if (myReadUDP != null) {
                         // Blocks until a datagram arrives and stores its sender in myIPend.
                         byte[] recvData = myReadUDP.Receive(ref myIPend);
+                        // A socket closed by CloseConnection can return an empty datagram instead
+                        // of throwing; it must not set a stopped connection back to Running.
+                        if (!myRunning) continue;
                         // DecodeData runs on the UI thread; recvData is declared inside the loop,
                         // so each queued call captures its own array.
                         Device.BeginInvokeOnMainThread(() => {
