@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using UIKit;
 using Xamarin.Forms.Internals;
@@ -76,6 +77,23 @@ namespace Xamarin.Forms.Platform.iOS
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(mySubscriber, "Xamarin.ShowActionSheet");
             MessagingCenter.Subscribe<Page, AlertArguments>(mySubscriber, "Xamarin.SendAlert", (page, args) => Dialogs.Add(args));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(mySubscriber, "Xamarin.ShowActionSheet", (page, args) => Dialogs.Add(args));
+        }
+
+        /// <summary>
+        /// Ends the app on the device as its process would end: its screen, dialogs, queued
+        /// actions, timers and message subscriptions go.
+        /// </summary>
+        public static void Quit()
+        {
+            typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            lock (myGate)
+            {
+                myQueue.Clear();
+                myTimers.Clear();
+            }
+            Dialogs.Clear();
+            App = null;
+            Application.Current = null;
         }
 
         internal static void Show(Application application)

@@ -121,7 +121,7 @@ namespace CylaZo.Tests
                 }
             }
             StandInDevice.Pump(50);
-            Application.Current = null;
+            StandInDevice.Quit();
             GC.Collect();
             GC.WaitForPendingFinalizers();
             try

@@ -1,0 +1,109 @@
+using System.Collections.Generic;
+using System.IO;
+using PDALib;
+using Xamarin.Forms;
+using Xunit;
+
+namespace CylaZo.Tests
+{
+    public class LiveDataTests
+    {
+        static void Decode(DataConnection connection, byte[] frame)
+        {
+            connection.DecodeData(frame);
+        }
+
+        [Fact]
+        public void ConnectingToTheServerShowsItsValuesOnTheTiles()
+        {
+            int port = AppOnDevice.FreePortPair();
+            string data = Path.GetTempFileName();
+            File.WriteAllText(data, "BS\tTWA\tTWS\tTWD\n6.54\t42\t14.25\t225\n");
+            using (VelnonorServer.VelnonorServer server = new VelnonorServer.VelnonorServer(port, "127.0.0.1", "TESTBOAT", data, Path.GetTempPath()))
+            using (AppOnDevice app = new AppOnDevice())
+            {
+                app.Do("tap VelnonorDisplayUdp");
+                app.Do("tap Edit");
+                app.Do("type " + app.Number("Entry '50005'") + " " + port);
+                app.Do("tap Search");
+                app.WaitFor("Row 'TESTBOAT'");
+                Assert.Contains("$FRLSV,TESTBOAT,6.54,42,14.25,225", app.Screen);
+                app.Do("tap TESTBOAT");
+                app.Do("tap OK");
+                app.Do("tap OK");
+
+                app.WaitFor("Label '- Page1 \\(Default\\) -'");
+                app.WaitFor("Label 'Page1 \\(Default\\)'");
+                Assert.Equal(new[] { "6.5", "42", "14.3", "225" }, app.Tiles().ConvertAll(t => t.VarValueString));
+            }
+            File.Delete(data);
+        }
+
+        [Fact]
+        public void SilenceMakesNoDataUntilTheNextDatagram()
+        {
+            using (AppOnDevice app = new AppOnDevice())
+            {
+                DataConnection connection = app.Profile.DataSourceList[0];
+                for (int i = 0; i < 4; i++)
+                {
+                    Assert.True(connection.CheckIncomingData());
+                }
+                Assert.False(connection.CheckIncomingData());
+                Assert.Equal("No Data", connection.Status);
+
+                Decode(connection, new byte[] { 36 });
+                Assert.Equal("Running", connection.Status);
+                Assert.True(connection.CheckIncomingData());
+            }
+        }
+
+        [Fact]
+        public void NackUnregistersUntilAnAckAndTheTitleTurnsRed()
+        {
+            using (AppOnDevice app = new AppOnDevice())
+            {
+                app.Do("tap OK");
+                UdpVelnonorDisplay connection = (UdpVelnonorDisplay)app.Profile.DataSourceList[0];
+                connection.RemoteHost = "H";
+                PDACommunication server = new PDACommunication(DeviceType.SERVER);
+
+                Decode(connection, server.CodeFrame(FrameType.FRNCK, "H"));
+                Assert.Equal("Not Registered", connection.Status);
+                Assert.Equal("You have reached the maximum number of devices connected", connection.Message);
+                Assert.False(connection.CheckIncomingData());
+                app.Do("wait 600");
+                Assert.Contains(app.Main.Content.LogicalChildren(), e => e is Label label && label.BackgroundColor == Color.Red);
+
+                Decode(connection, server.CodeFrame(FrameType.FRACK, "H"));
+                Assert.Equal("Running", connection.Status);
+                Assert.True(connection.CheckIncomingData());
+            }
+        }
+
+        [Fact]
+        public void ASingleValueReachesTheTileShowingItsName()
+        {
+            using (AppOnDevice app = new AppOnDevice())
+            {
+                app.Do("tap OK");
+                UdpVelnonorDisplay connection = (UdpVelnonorDisplay)app.Profile.DataSourceList[0];
+                connection.RemoteHost = "H";
+                PDACommunication server = new PDACommunication(DeviceType.SERVER);
+
+                Decode(connection, server.CodeFrame(FrameType.FRRVA, "H", "TWS", "12.34"));
+
+                Assert.Equal("12.3", app.Tile("TWS").VarValueString);
+                Assert.Equal("-.-", app.Tile("BS").VarValueString);
+            }
+        }
+    }
+
+    static class ElementExtensions
+    {
+        public static IEnumerable<Element> LogicalChildren(this Element element)
+        {
+            return ((IElementController)element).LogicalChildren;
+        }
+    }
+}
