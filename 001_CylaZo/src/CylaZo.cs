@@ -6,7 +6,8 @@ namespace CylaZo
    public delegate void DelegateDecodeData(byte[] recvData);
     public enum SourceType
     {
-      FARO_DISPLAY
+      FARO_DISPLAY,
+      EXPEDITION
     }
 
    /// <summary>

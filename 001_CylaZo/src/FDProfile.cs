@@ -141,14 +141,15 @@ namespace CylaZo
 
             // Starts at Count - 2 because the new "Pages" element was just appended as the last
             // child. Walking backwards keeps the lower indexes valid while RemoveChild shrinks the
-            // list. Every other child is cast to XmlElement, so a comment or text node here
-            // throws.
+            // list, and prepending keeps the pages in their order. Every other child is cast to
+            // XmlElement, so a comment or text node here throws.
             for (int i = DocElement.ChildNodes.Count - 2; i >= 0; i--)
             {
                 XmlElement eOldPage = (XmlElement)DocElement.ChildNodes[i];
                 XmlElement eNewPage = myXMLDocument.CreateElement(eOldPage.GetAttribute("NAME"));
-                ePages.AppendChild(eNewPage);
+                ePages.PrependChild(eNewPage);
                 eNewPage.SetAttribute("TYPE", eOldPage.GetAttribute("TYPE"));
+                eNewPage.SetAttribute("NAME", eOldPage.GetAttribute("NAME"));
                 for (int j = 0; j < eOldPage.ChildNodes.Count; j++)
                 {
                     XmlElement eChild = CloneElement((XmlElement)eOldPage.ChildNodes[j]);
@@ -181,8 +182,9 @@ namespace CylaZo
             eUdp.Port = iPort;
             eUdp.RemoteHost = strRemoteHost;
             eUdp.ConnectionType = 0;
-            // AddDataSource only writes the XML. The source reaches myDataSourceList when
-            // LoadProfile calls LoadDataSource right after this conversion.
+            // SaveProfile below rewrites the sources from myDataSourceList, so the converted
+            // source goes into the list as well as into the XML.
+            myDataSourceList.Add(eUdp);
             AddDataSource(eUdp);
 
             DocElement.RemoveAttribute("UDPPORT");
@@ -393,9 +395,9 @@ namespace CylaZo
         }
 
         /// <summary>
-        /// Writes a new file with copies of the old profile's sources and pages. The sources get
-        /// fresh keys and keep type, port and name; remote host and any other settings take the
-        /// defaults from CreateDataSource. The file is saved at once.
+        /// Writes a new file with copies of the old profile's sources and pages. The sources are
+        /// saved and rebuilt as the old profile holds them, keys and remote hosts included, so the
+        /// copied tiles find their sources. The file is saved at once.
         /// </summary>
         public void CloneProfile(FDProfile oldProfile, bool AutoConnect)
         {
@@ -423,10 +425,11 @@ namespace CylaZo
             myDataSourceList = new List<DataConnection>();
             for (int i = 0; i < oldProfile.DataSourceList.Count; i++)
             {
-                DataConnection eConn = CreateDataSource(oldProfile.DataSourceList[i].ConnectionType, oldProfile.DataSourceList[i].Port, oldProfile.DataSourceList[i].ConnectionName);
-                myDataSourceList.Add(eConn);
-                AddDataSource(eConn);
+                XmlElement eSrc = myXMLDocument.CreateElement(oldProfile.DataSourceList[i].ConnectionName);
+                oldProfile.DataSourceList[i].SaveToXml(eSrc);
+                mySrcElement.AppendChild(eSrc);
             }
+            LoadDataSource();
 
             myPageElement = myXMLDocument.CreateElement("Pages");
             eDoc.AppendChild(myPageElement);
@@ -705,14 +708,12 @@ namespace CylaZo
         }
 
         /// <summary>
-        /// The document is saved and then overwritten with the given text. An error is reported
-        /// only for the second write.
+        /// The file is overwritten with the given text, whether or not this profile was loaded;
+        /// LoadProfile reads it back. The error message is returned.
         /// </summary>
         public string SaveProfile(string strXml)
         {
             string strErr = "";
-            SaveDataSourceToXml();
-            myXMLDocument.Save(myFileName);
             try
             {
                 FileStream eStream = File.Open(myFileName, FileMode.Create, FileAccess.Write);

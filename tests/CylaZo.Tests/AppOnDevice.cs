@@ -56,6 +56,24 @@ namespace CylaZo.Tests
             return match.Groups[1].Value;
         }
 
+        /// <summary>
+        /// On the Connections form: edits the first connection to listen on the port and read the
+        /// host the server there announces, and comes back to the Connections form.
+        /// </summary>
+        public void Connect(int port, string host)
+        {
+            Do("tap VelnonorDisplayUdp");
+            Do("tap Edit");
+            Do("type " + Number("Entry '50005'") + " " + port);
+            Do("tap Search");
+            WaitFor("Row '" + host + "'");
+            Assert.Contains("Label '$FRLSV," + host + ",", Screen);
+            Do("tap " + host);
+            Do("tap OK");
+            // Replies go out once the restarted connection has heard from the server again.
+            Do("wait 1000");
+        }
+
         public MainPage Main => (MainPage)((NavigationPage)StandInDevice.App.MainPage).RootPage;
 
         public FDProfile Profile => Main.ProfileMngr.CurrentProfile;

@@ -22,14 +22,7 @@ namespace CylaZo.Tests
             using (VelnonorServer.VelnonorServer server = new VelnonorServer.VelnonorServer(port, "127.0.0.1", "TESTBOAT", data, Path.GetTempPath()))
             using (AppOnDevice app = new AppOnDevice())
             {
-                app.Do("tap VelnonorDisplayUdp");
-                app.Do("tap Edit");
-                app.Do("type " + app.Number("Entry '50005'") + " " + port);
-                app.Do("tap Search");
-                app.WaitFor("Row 'TESTBOAT'");
-                Assert.Contains("$FRLSV,TESTBOAT,6.54,42,14.25,225", app.Screen);
-                app.Do("tap TESTBOAT");
-                app.Do("tap OK");
+                app.Connect(port, "TESTBOAT");
                 app.Do("tap OK");
 
                 app.WaitFor("Label '- Page1 \\(Default\\) -'");

@@ -206,11 +206,11 @@ namespace CylaZo.Forms
                                 return true;
                             }
                             FDProfile profile = myProfile.ProfileMngr.FindProfileByName(sProfileName);
+                            string sXml = sArg;
                             if (profile != null)
                             {
-                                // The dialog runs later and its answer is not used. Execution
-                                // carries on right away and saves over the existing profile
-                                // whatever the user picks.
+                                // The existing profile is overwritten and loaded only when the
+                                // user answers Yes, after this timer tick has returned.
                                 Device.BeginInvokeOnMainThread(async () =>
                                 {
                                     if (!(await this.DisplayAlert("The Profile " + sProfileName +
@@ -218,36 +218,40 @@ namespace CylaZo.Forms
                                     {
                                         await this.DisplayAlert("Action needed",
                                             "Change the name of the existing profile if you want to load a profile with the same name", "OK");
+                                        return;
                                     }
+                                    LoadServerProfile(profile, sXml);
                                 });
-                            }
-                            else
-                            {
-                                string sError = "";
-                                profile = myFM.ProfileMngr.CreateProfile(sProfileName, out sError);
-                                if (sError != "")
-                                {
-                                    DisplayAlert("Error", "Error creating the new profile", "OK");
-                                    return true;
-                                }
-                            }
-                            // We have the profile on an XML string
-                            if (profile.SaveProfile(sArg) != "")
-                            {
-                                DisplayAlert("Error", "Error saving profile", "OK");
                                 return true;
                             }
-                            // This reloads the form from the saved profile. It clears
-                            // myDataSources while the outer loop is still indexing it, and after
-                            // InitForm the count can differ from what the loop expected.
-                            ClearConnections();
-                            myFM.LoadProfile(profile);
-                            InitForm();
+                            string sError = "";
+                            profile = myFM.ProfileMngr.CreateProfile(sProfileName, out sError);
+                            if (sError != "")
+                            {
+                                DisplayAlert("Error", "Error creating the new profile", "OK");
+                                return true;
+                            }
+                            // This reloads the form from the saved profile, which replaces
+                            // myDataSources, so the loop over the sources ends here.
+                            LoadServerProfile(profile, sXml);
+                            return true;
                         }
                     }
                 }
             }
             return true;
+        }
+        private void LoadServerProfile(FDProfile profile, string sXml)
+        {
+            // We have the profile on an XML string
+            if (profile.SaveProfile(sXml) != "")
+            {
+                DisplayAlert("Error", "Error saving profile", "OK");
+                return;
+            }
+            ClearConnections();
+            myFM.LoadProfile(profile);
+            InitForm();
         }
         private async void SelectRemoteProfile(string velnonorServer, string strProfiles)
         {
