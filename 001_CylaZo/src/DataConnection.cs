@@ -274,9 +274,10 @@ namespace CylaZo {
                     }
                 } catch (Exception e) {
                     if(e is SocketException) {
-                        // Socket error 10004 leaves Message and status untouched; any other socket
-                        // error marks No Data. Every error pauses one second.
-                        if(((SocketException)e).ErrorCode != 10004) {
+                        // Socket error 10004 (interrupted: the socket was closed) leaves Message
+                        // and status untouched; any other socket error marks No Data. Every error
+                        // pauses one second. ErrorCode is the native code, 4 on Linux.
+                        if(((SocketException)e).SocketErrorCode != SocketError.Interrupted) {
                             Message = e.Message;
                             ConnectionStatus = 2;   //No Data
                         }
