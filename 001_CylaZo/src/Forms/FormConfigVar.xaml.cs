@@ -120,9 +120,9 @@ namespace CylaZo.Forms
         // Método con el timer repetitivo para actualizar los valores de la var auxiliar
         private bool OnTimer()
         {
-            // The preview reads live values from the original var's data source. Returning true
-            // keeps the timer repeating.
-            myAuxVar.UpdateValues(myVar.DataSource);
+            // The preview reads live values from its own data source, the one picked in the
+            // form. Returning true keeps the timer repeating.
+            myAuxVar.UpdateValues(myAuxVar.DataSource);
             return true;
         }
 
