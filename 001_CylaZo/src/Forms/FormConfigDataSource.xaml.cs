@@ -170,8 +170,9 @@ namespace CylaZo.Forms
           myDataConfig = new UserControls.ucDataConfigExpeditionUdp(this);
           //
           // Changing the type of data also changes what type of
-          // data class to use
-          myDataConnection = myProfile.CreateDataSource(1, port, name);
+          // data class to use; an Expedition connection is edited as itself
+          if (!(myDataConnection is UdpExpedition))
+            myDataConnection = myProfile.CreateDataSource(1, port, name);
           //
           break;
       }

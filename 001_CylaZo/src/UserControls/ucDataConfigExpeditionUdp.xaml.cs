@@ -86,7 +86,7 @@ namespace CylaZo.UserControls
 
         void btTitles_Click(System.Object sender, System.EventArgs e)
         {
-
+            myDataSource.UpdateNames();
         }
     }
 }
