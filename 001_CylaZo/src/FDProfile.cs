@@ -737,6 +737,7 @@ namespace CylaZo
         {
             XmlElement ePage = myXMLDocument.CreateElement(strPageName);
             ePage.SetAttribute("TYPE", "0");
+            ePage.SetAttribute("NAME", strPageName);
             myPageElement.AppendChild(ePage);
             myXMLDocument.Save(myFileName);
             return ePage;

@@ -450,15 +450,16 @@ namespace CylaZo
         //Update page - Not refresh UI
         public void UpdatePage(ucPage oldPage, ucPage newPage)
         {
-            if (myPages.IndexOf(oldPage) > -1)
+            int index = myPages.IndexOf(oldPage);
+            if (index > -1)
             {
-                DelPage(oldPage);
-                myProfileMngr.CurrentProfile.RemovePage(oldPage);
-
-                AddPage(newPage);
-                // The new page is appended, so the edited page moves to the end of both myPages
-                // and the layout.
-                myProfileMngr.CurrentProfile.AddPage(newPage);
+                // The edited page takes the old one's place in myPages, the layout (after lbName)
+                // and the profile, and stays in front with its new name.
+                myPages[index] = newPage;
+                MainLayout.Children[index + 1] = newPage;
+                oldPage.PageXml.ParentNode.ReplaceChild(newPage.PageXml, oldPage.PageXml);
+                myProfileMngr.CurrentProfile.SaveProfile();
+                PageToFront(index);
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using AVFoundation;
 using UIKit;
 using Foundation;
 using Xamarin.Forms;
@@ -24,6 +25,11 @@ public class Application {
 	public class AppDelegate : FormsApplicationDelegate
 
 	{
+		// Kept for as long as the app runs, so the volume buttons stay observed.
+		IDisposable myVolumeObserver;
+		float myVolume;
+		DateTime myLastPress = DateTime.MinValue;
+
 		public override bool FinishedLaunching(UIApplication app, NSDictionary options)
 		{
 			// Forms must be initialized before subscribing or loading App.
@@ -49,6 +55,25 @@ public class Application {
 			{
 				var value = new NSNumber((int)UIInterfaceOrientation.Unknown);
 				UIDevice.CurrentDevice.SetValueForKey(value, new NSString("orientation"));
+			}
+			);
+
+			// The volume buttons reach MainPage as "VolumePressed": a rise is "Up", a fall "Down",
+			// and a press within a second of the previous one "Double", which asks to unlock.
+			AVAudioSession session = AVAudioSession.SharedInstance();
+			session.SetActive(true);
+			myVolume = session.OutputVolume;
+			myVolumeObserver = session.AddObserver("outputVolume", NSKeyValueObservingOptions.New, (change) =>
+			{
+				float volume = ((NSNumber)change.NewValue).FloatValue;
+				string press = volume > myVolume ? "Up" : "Down";
+				if (DateTime.UtcNow - myLastPress < TimeSpan.FromSeconds(1))
+				{
+					press = "Double";
+				}
+				myVolume = volume;
+				myLastPress = DateTime.UtcNow;
+				MessagingCenter.Send(Xamarin.Forms.Application.Current, "VolumePressed", press);
 			}
 			);
 

@@ -92,6 +92,7 @@ namespace Xamarin.Forms.Platform.iOS
                 myTimers.Clear();
             }
             Dialogs.Clear();
+            AVFoundation.AVAudioSession.Reset();
             App = null;
             Application.Current = null;
         }
@@ -113,6 +114,7 @@ namespace Xamarin.Forms.Platform.iOS
 
         internal static void SetOrientation(UIInterfaceOrientation orientation)
         {
+            int width = Width;
             if (orientation == UIInterfaceOrientation.Portrait || orientation == UIInterfaceOrientation.PortraitUpsideDown)
             {
                 Width = 768;
@@ -123,7 +125,10 @@ namespace Xamarin.Forms.Platform.iOS
                 Width = 1024;
                 Height = 768;
             }
-            Notes.Add("orientation " + orientation + ": screen " + Width + "x" + Height);
+            if (Width != width)
+            {
+                Notes.Add("orientation " + orientation + ": screen " + Width + "x" + Height);
+            }
         }
 
         public static void Post(Action action)
@@ -214,11 +219,16 @@ namespace Xamarin.Forms.Platform.iOS
         }
 
         /// <summary>
-        /// The volume buttons come with the volume observer of the iOS head.
+        /// A press of the volume up or down button.
         /// </summary>
         internal static string PressVolume(string direction)
         {
-            return "error: this device has no volume buttons";
+            if (direction != "up" && direction != "down")
+            {
+                return "error: volume up or volume down";
+            }
+            bool changed = AVFoundation.AVAudioSession.SharedInstance().Press(direction == "up");
+            return "volume " + AVFoundation.AVAudioSession.SharedInstance().OutputVolume.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + (changed ? "" : " (at its limit)");
         }
 
         /// <summary>

@@ -496,7 +496,7 @@ namespace Xamarin.Forms.Platform.iOS
                     {
                         canvas.DrawRect(0, 0, info.Width, top, bar);
                     }
-                    DrawText(canvas, shown.Title, new Rectangle(0, 0, info.Width, top), 17, Color.Black, TextAlignment.Center);
+                    DrawText(canvas, shown.Title, new Rectangle(10, 0, info.Width, top), 17, Color.Black, TextAlignment.Start);
                     string tools = string.Join("   ", shown.ToolbarItems.Select(t => t.Text));
                     DrawText(canvas, tools, new Rectangle(0, 0, info.Width - 10, top), 15, Color.FromRgb(0, 122, 255), TextAlignment.End);
                 }

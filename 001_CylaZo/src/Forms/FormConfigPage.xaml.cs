@@ -153,8 +153,8 @@ namespace CylaZo.Forms
             }
             myConfigPage.HorizontalOptions = LayoutOptions.FillAndExpand;
             myConfigPage.VerticalOptions = LayoutOptions.FillAndExpand;
-            // Only one editor is meant to sit in cell 0,0; InitForm clears the old ones, but
-            // repeated type changes add on top.
+            // Only one editor sits in cell 0,0: the one whose changes Save applies.
+            gridDetails.Children.Clear();
             gridDetails.Children.Add(myConfigPage, 0, 0);
         }
 
