@@ -548,21 +548,24 @@ namespace CylaZo
             }
 
             string strLine = "";
-            // The first call after opening writes the titles and moves the counter from -1 to 0.
-            // Later calls write values.
+            // The first call after opening writes the titles before its values and moves the
+            // counter from -1 to 0.
             if (myLogLinesCount < 0)
             {
                 for (int i = 0; i < strTitles.Count; i++)
                 {
                     strLine = strLine + strTitles[i] + "\t";
                 }
-            }
-            else
-            {
-                for (int i = 0; i < strValues.Count; i++)
+                if (!WriteLogLine(strLine.Substring(0, strLine.Length - 1)))
                 {
-                    strLine = strLine + strValues[i] + "\t";
+                    return 0;
                 }
+                myLogLinesCount++;
+                strLine = "";
+            }
+            for (int i = 0; i < strValues.Count; i++)
+            {
+                strLine = strLine + strValues[i] + "\t";
             }
             // Drops the trailing tab. Both lists are known to be non-empty here, so the line is
             // never shorter than one character.
@@ -623,21 +626,19 @@ namespace CylaZo
             strValues.Clear();
             try
             {
-                string strLine = myStreamReader.ReadLine();
-                // EndOfStream is checked after the read, so the last line of the file is skipped
-                // and playback jumps back to the start.
+                // At the end of the file playback starts again at the first data line, after the
+                // last one has been returned.
                 if (myStreamReader.EndOfStream)
                 {
                     // The reader's buffer has to be discarded before seeking the stream under it,
                     // or stale buffered text would be read next.
                     myStreamReader.DiscardBufferedData();
                     myFileStream.Seek(0L, SeekOrigin.Begin);
-                    // The first ReadLine after the seek skips the title line; the second one gets
-                    // the first data line.
-                    strLine = myStreamReader.ReadLine();
+                    // This ReadLine skips the title line; the one below gets the first data line.
+                    myStreamReader.ReadLine();
                     myLogLinesCount = 0;
-                    strLine = myStreamReader.ReadLine();
                 }
+                string strLine = myStreamReader.ReadLine();
                 string[] strParts = strLine.Split(new char[] { '\t' });
                 // Before the titles are read the counter is -1 and the line is ignored.
                 // Exceptions, including a null line on an empty file, leave empty lists.
