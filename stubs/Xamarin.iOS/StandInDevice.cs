@@ -150,6 +150,25 @@ namespace Xamarin.Forms.Platform.iOS
         }
 
         /// <summary>
+        /// Runs the actions queued so far, such as the layout passes that a layout asks for;
+        /// tells whether there were any.
+        /// </summary>
+        internal static bool RunQueued()
+        {
+            List<Action> actions;
+            lock (myGate)
+            {
+                actions = myQueue.ToList();
+                myQueue.Clear();
+            }
+            foreach (Action action in actions)
+            {
+                action();
+            }
+            return actions.Count > 0;
+        }
+
+        /// <summary>
         /// Runs the main loop on this thread for the given time: queued actions and due timers.
         /// </summary>
         public static void Pump(int milliseconds)

@@ -76,8 +76,18 @@ namespace Xamarin.Forms.Platform.iOS
             {
                 EnablePlatform(modal);
             }
+            // The screen settles as on a device: what a layout pass sets off runs before the next
+            // pass, until nothing more is asked for.
             Page shown = ScreenPage(out hasBar);
-            shown.Layout(new Rectangle(0, 0, StandInDevice.Width, StandInDevice.Height - (hasBar ? BarHeight : 0)));
+            for (int pass = 0; pass < 10; pass++)
+            {
+                shown = ScreenPage(out hasBar);
+                shown.Layout(new Rectangle(0, 0, StandInDevice.Width, StandInDevice.Height - (hasBar ? BarHeight : 0)));
+                if (!StandInDevice.RunQueued())
+                {
+                    break;
+                }
+            }
             return shown;
         }
 
@@ -211,6 +221,8 @@ namespace Xamarin.Forms.Platform.iOS
                     return "CheckBox " + (check.IsChecked ? "on" : "off");
                 case RadioButton radio:
                     return "RadioButton '" + radio.Content + "' " + (radio.IsChecked ? "on" : "off");
+                case Slider slider:
+                    return "Slider " + slider.Value.ToString("0.00", CultureInfo.InvariantCulture);
                 case Picker picker:
                     return "Picker '" + picker.Title + "' = '" + picker.SelectedItem + "' [" + string.Join("|", picker.Items) + "]";
                 case SKCanvasView canvas:

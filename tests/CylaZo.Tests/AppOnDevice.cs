@@ -19,10 +19,13 @@ namespace CylaZo.Tests
     sealed class AppOnDevice : IDisposable
     {
         public readonly string Folder;
+        readonly bool myOwnFolder;
         public string Screen { get; private set; }
 
+        /// <summary>Starts in the given profile folder, which stays, else in a new one.</summary>
         public AppOnDevice(string folder = null)
         {
+            myOwnFolder = folder == null;
             Folder = folder ?? Path.Combine(Path.GetTempPath(), "cylazo-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Folder);
@@ -49,11 +52,11 @@ namespace CylaZo.Tests
         }
 
         /// <summary>The number (#n) of the first printed view whose line contains the text.</summary>
-        public string Number(string text)
+        public string Number(string text, int occurrence = 1)
         {
-            Match match = Regex.Match(Screen, "(#\\d+) [^\\n]*" + Regex.Escape(text));
-            Assert.True(match.Success, "no '" + text + "' on the screen:\n" + Screen);
-            return match.Groups[1].Value;
+            MatchCollection matches = Regex.Matches(Screen, "(#\\d+) [^\\n]*" + Regex.Escape(text));
+            Assert.True(matches.Count >= occurrence, "no '" + text + "' on the screen:\n" + Screen);
+            return matches[occurrence - 1].Groups[1].Value;
         }
 
         /// <summary>
@@ -142,12 +145,9 @@ namespace CylaZo.Tests
             StandInDevice.Quit();
             GC.Collect();
             GC.WaitForPendingFinalizers();
-            try
+            if (myOwnFolder)
             {
                 Directory.Delete(Folder, true);
-            }
-            catch (IOException)
-            {
             }
         }
     }
