@@ -16,20 +16,16 @@ namespace CylaZo.Tests
         [Fact]
         public void ConnectingToTheServerShowsItsValuesOnTheTiles()
         {
-            int port = AppOnDevice.FreePortPair();
-            string data = Path.GetTempFileName();
-            File.WriteAllText(data, "BS\tTWA\tTWS\tTWD\n6.54\t42\t14.25\t225\n");
-            using (VelnonorServer.VelnonorServer server = new VelnonorServer.VelnonorServer(port, "127.0.0.1", "TESTBOAT", data, Path.GetTempPath()))
+            using (ServerOnLoopback server = new ServerOnLoopback("TESTBOAT", "BS\tTWA\tTWS\tTWD\n6.54\t42\t14.25\t225\n"))
             using (AppOnDevice app = new AppOnDevice())
             {
-                app.Connect(port, "TESTBOAT");
+                app.Connect(server.Port, "TESTBOAT");
                 app.Do("tap OK");
 
                 app.WaitFor("Label '- Page1 \\(Default\\) -'");
                 app.WaitFor("Label 'Page1 \\(Default\\)'");
                 Assert.Equal(new[] { "6.5", "42", "14.3", "225" }, app.Tiles().ConvertAll(t => t.VarValueString));
             }
-            File.Delete(data);
         }
 
         [Fact]

@@ -87,18 +87,15 @@ namespace CylaZo.Tests
         [Fact]
         public void ProfilesGoToTheServerAndComeBack()
         {
-            int port = AppOnDevice.FreePortPair();
-            string folder = Directory.CreateTempSubdirectory().FullName;
-            File.WriteAllText(Path.Combine(folder, "data.txt"), "BS\n1\n");
-            using (VelnonorServer.VelnonorServer server = new VelnonorServer.VelnonorServer(port, "127.0.0.1", "SRV", Path.Combine(folder, "data.txt"), folder))
+            using (ServerOnLoopback server = new ServerOnLoopback("SRV", "BS\n1\n"))
             using (AppOnDevice app = new AppOnDevice())
             {
-                app.Connect(port, "SRV");
+                app.Connect(server.Port, "SRV");
                 app.Do("tap Send Profile to Server");
                 app.Do("tap SRV");
                 app.WaitFor("dialog 'Sent Profile to Server' 'Profile Default saved on SRV'");
                 app.Do("tap OK");
-                Assert.Contains("<Page TYPE=\"0\" NAME=\"Page1\">", File.ReadAllText(Path.Combine(folder, "Default.xml")));
+                Assert.Contains("<Page TYPE=\"0\" NAME=\"Page1\">", File.ReadAllText(Path.Combine(server.Folder, "Default.xml")));
 
                 app.Do("tap Send Profile to Server");
                 app.Do("tap SRV");
@@ -107,7 +104,7 @@ namespace CylaZo.Tests
                 app.WaitFor("dialog 'Sent Profile to Server'");
                 app.Do("tap OK");
 
-                File.WriteAllText(Path.Combine(folder, "Harbour.xml"), File.ReadAllText(Path.Combine(folder, "Default.xml")).Replace("Page1", "Moored"));
+                File.WriteAllText(Path.Combine(server.Folder, "Harbour.xml"), File.ReadAllText(Path.Combine(server.Folder, "Default.xml")).Replace("Page1", "Moored"));
                 app.Do("tap Load Profile");
                 app.Do("tap Load from Server SRV");
                 app.WaitFor("sheet 'Load Profile from SRV' \\[Default\\] \\[Harbour\\]");
@@ -116,16 +113,12 @@ namespace CylaZo.Tests
                 Assert.Equal("Harbour", app.Profile.ProfileName);
                 Assert.Contains("NAME=\"Moored\"", File.ReadAllText(Path.Combine(app.Folder, "CylaZo1.xml")));
             }
-            Directory.Delete(folder, true);
         }
 
         [Fact]
         public void LoadFromServerAnsweredNoLeavesTheLocalProfileAndYesLoadsIt()
         {
-            int port = AppOnDevice.FreePortPair();
-            string folder = Directory.CreateTempSubdirectory().FullName;
-            File.WriteAllText(Path.Combine(folder, "data.txt"), "BS\n1\n");
-            using (VelnonorServer.VelnonorServer server = new VelnonorServer.VelnonorServer(port, "127.0.0.1", "SRV", Path.Combine(folder, "data.txt"), folder))
+            using (ServerOnLoopback server = new ServerOnLoopback("SRV", "BS\n1\n"))
             using (AppOnDevice app = new AppOnDevice())
             {
                 app.Do("tap Create a new Profile");
@@ -133,9 +126,9 @@ namespace CylaZo.Tests
                 app.Do("tap Load Profile");
                 app.Do("tap Default");
                 app.Do("tap Yes");
-                app.Connect(port, "SRV");
+                app.Connect(server.Port, "SRV");
                 string local = File.ReadAllText(Path.Combine(app.Folder, "CylaZo1.xml"));
-                File.WriteAllText(Path.Combine(folder, "Profile1.xml"), local.Replace("Page1", "FromServer"));
+                File.WriteAllText(Path.Combine(server.Folder, "Profile1.xml"), local.Replace("Page1", "FromServer"));
 
                 for (int answer = 0; answer < 2; answer++)
                 {
@@ -159,7 +152,6 @@ namespace CylaZo.Tests
                     }
                 }
             }
-            Directory.Delete(folder, true);
         }
 
         [Fact]

@@ -132,13 +132,10 @@ namespace CylaZo.Tests
         [Fact]
         public void ASetValueGoesToTheServerAndComesBackOnTheTile()
         {
-            int port = AppOnDevice.FreePortPair();
-            string folder = Directory.CreateTempSubdirectory().FullName;
-            File.WriteAllText(Path.Combine(folder, "data.txt"), "BS\tTWA\n6.5\t40\n");
-            using (VelnonorServer.VelnonorServer server = new VelnonorServer.VelnonorServer(port, "127.0.0.1", "SRV", Path.Combine(folder, "data.txt"), folder))
+            using (ServerOnLoopback server = new ServerOnLoopback("SRV", "BS\tTWA\n6.5\t40\n"))
             using (AppOnDevice app = new AppOnDevice())
             {
-                app.Connect(port, "SRV");
+                app.Connect(server.Port, "SRV");
                 app.Do("tap OK");
                 app.Do("doubletap " + app.Number("ucVarValue"));
                 app.Do("pick " + app.Number("Picker '' = 'NORMAL'") + " SET_VALUE");
@@ -154,12 +151,11 @@ namespace CylaZo.Tests
                 app.Do("wait 1200");
 
                 Assert.Equal("8.5", app.Tile("BS").VarValueString);
-                Assert.Equal("BS\t8.5", File.ReadAllText(Path.Combine(folder, "data.saved.txt")).Trim());
+                Assert.Equal("BS\t8.5", File.ReadAllText(Path.Combine(server.Folder, "data.saved.txt")).Trim());
 
                 app.Do("doubletap " + app.Number("ucVarSet"));
                 Assert.Contains("== Config var BS", app.Do("tap Config Variable"));
             }
-            Directory.Delete(folder, true);
         }
     }
 }
