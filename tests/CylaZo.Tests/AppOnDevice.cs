@@ -22,12 +22,19 @@ namespace CylaZo.Tests
         readonly bool myOwnFolder;
         public string Screen { get; private set; }
 
-        /// <summary>Starts in the given profile folder, which stays, else in a new one.</summary>
-        public AppOnDevice(string folder = null)
+        /// <summary>
+        /// Starts in the given profile folder, which stays, else in a new one, where the Default
+        /// profile file holds the given XML if there is any.
+        /// </summary>
+        public AppOnDevice(string folder = null, string defaultProfile = null)
         {
             myOwnFolder = folder == null;
             Folder = folder ?? Path.Combine(Path.GetTempPath(), "cylazo-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
+            if (defaultProfile != null)
+            {
+                File.WriteAllText(Path.Combine(Folder, "CylaZo.xml"), defaultProfile);
+            }
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Folder);
             StandInDevice.Launch(new CylaZo.iOS.AppDelegate());
             Do("wait 100");

@@ -157,13 +157,12 @@ namespace CylaZo.Tests
         [Fact]
         public void OldFormatIsConvertedWithItsConnectionAndPagesInOrder()
         {
-            string folder = Directory.CreateTempSubdirectory().FullName;
-            File.WriteAllText(Path.Combine(folder, "CylaZo.xml"),
+            string oldProfile =
                 "<VELNONORDisplay UDPPORT=\"50021\" REMOTEHOST=\"OLDBOAT\" AUTOCONNECT=\"1\">" +
                 "<Speed TYPE=\"0\" NAME=\"Speed\"><Struct0 SIZE=\"1\"><Var0 NAME=\"BS\" ALIAS=\"BS\" DECIMAL=\"1\" TYPE=\"0\" SIZE=\"1\" /></Struct0></Speed>" +
                 "<Wind TYPE=\"0\" NAME=\"Wind\"><Struct0 SIZE=\"1\"><Var0 NAME=\"TWS\" ALIAS=\"TWS\" DECIMAL=\"1\" TYPE=\"0\" SIZE=\"1\" /></Struct0></Wind>" +
-                "</VELNONORDisplay>");
-            using (AppOnDevice app = new AppOnDevice(folder))
+                "</VELNONORDisplay>";
+            using (AppOnDevice app = new AppOnDevice(defaultProfile: oldProfile))
             {
                 UdpVelnonorDisplay connection = (UdpVelnonorDisplay)Assert.Single(app.Profile.DataSourceList);
                 Assert.Equal(50021, connection.Port);
@@ -172,7 +171,7 @@ namespace CylaZo.Tests
                 Assert.Contains("Label 'Speed (Default)'", app.Screen);
 
                 XmlDocument saved = new XmlDocument();
-                saved.Load(Path.Combine(folder, "CylaZo.xml"));
+                saved.Load(Path.Combine(app.Folder, "CylaZo.xml"));
                 Assert.Equal("", saved.DocumentElement.GetAttribute("UDPPORT"));
                 Assert.Equal("50021", ((XmlElement)saved.DocumentElement["Sources"].FirstChild).GetAttribute("PORT"));
             }

@@ -29,9 +29,7 @@ namespace CylaZo.Tests
 
         static AppOnDevice AppWithEveryKind()
         {
-            string folder = Directory.CreateTempSubdirectory().FullName;
-            File.WriteAllText(Path.Combine(folder, "CylaZo.xml"), KindsProfile);
-            return new AppOnDevice(folder);
+            return new AppOnDevice(defaultProfile: KindsProfile);
         }
 
         static void Send(AppOnDevice app, byte[] frame)
