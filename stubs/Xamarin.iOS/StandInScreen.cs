@@ -211,14 +211,10 @@ namespace Xamarin.Forms.Platform.iOS
                     return "Label '" + label.Text + "'";
                 case Entry entry:
                     return "Entry '" + entry.Text + "'" + (string.IsNullOrEmpty(entry.Text) && !string.IsNullOrEmpty(entry.Placeholder) ? " placeholder '" + entry.Placeholder + "'" : "");
-                case Editor editor:
-                    return "Editor '" + editor.Text + "'";
                 case Button button:
                     return "Button '" + button.Text + "'" + (button.IsEnabled ? "" : " (disabled)");
                 case Switch toggle:
                     return "Switch " + (toggle.IsToggled ? "on" : "off");
-                case CheckBox check:
-                    return "CheckBox " + (check.IsChecked ? "on" : "off");
                 case RadioButton radio:
                     return "RadioButton '" + radio.Content + "' " + (radio.IsChecked ? "on" : "off");
                 case Slider slider:
@@ -399,12 +395,6 @@ namespace Xamarin.Forms.Platform.iOS
                 entry.SendCompleted();
                 return "";
             }
-            if (item is Editor editor)
-            {
-                editor.Text = text;
-                editor.SendCompleted();
-                return "";
-            }
             return "error: that view takes no text";
         }
 
@@ -428,11 +418,6 @@ namespace Xamarin.Forms.Platform.iOS
             if (item is RadioButton radio)
             {
                 radio.IsChecked = !radio.IsChecked;
-                return "";
-            }
-            if (item is CheckBox check)
-            {
-                check.IsChecked = !check.IsChecked;
                 return "";
             }
             return "error: that view does not toggle";
@@ -475,8 +460,6 @@ namespace Xamarin.Forms.Platform.iOS
                     return new SizeRequest(new Size(Math.Ceiling(width), lineHeight * count));
                 case Entry entry:
                     return new SizeRequest(new Size(Math.Max(60, TextWidth(entry.Text ?? entry.Placeholder, fontSize) + 16), 34));
-                case Editor _:
-                    return new SizeRequest(new Size(200, 100));
                 case Button button:
                     return new SizeRequest(new Size(TextWidth(button.Text, fontSize) + 30, 40));
                 case Switch _:
