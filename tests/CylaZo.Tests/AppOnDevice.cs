@@ -50,11 +50,7 @@ namespace CylaZo.Tests
         /// <summary>Lets the app run until the printed screen matches the pattern.</summary>
         public string WaitFor(string pattern, int milliseconds = 8000)
         {
-            DateTime end = DateTime.UtcNow.AddMilliseconds(milliseconds);
-            while (!Regex.IsMatch(Do("wait 100"), pattern))
-            {
-                Assert.True(DateTime.UtcNow < end, "no '" + pattern + "' on the screen:\n" + Screen);
-            }
+            Until(() => Regex.IsMatch(Screen, pattern), "'" + pattern + "' on the screen", milliseconds);
             return Screen;
         }
 
@@ -67,21 +63,33 @@ namespace CylaZo.Tests
         }
 
         /// <summary>
-        /// On the Connections form: edits the first connection to listen on the port and read the
-        /// host the server there announces, and comes back to the Connections form.
+        /// On the Connections form: edits the first connection to listen on the server's port and
+        /// read the host it announces, and comes back to the Connections form once the restarted
+        /// connection has heard from the server again and asked it for the names.
         /// </summary>
-        public void Connect(int port, string host)
+        public void Connect(ServerOnLoopback server)
         {
             Do("tap VelnonorDisplayUdp");
             Do("tap Edit");
-            Do("type " + Number("Entry '50005'") + " " + port);
+            Do("type " + Number("Entry '50005'") + " " + server.Port);
             Do("tap Search");
-            WaitFor("Row '" + host + "'");
-            Assert.Contains("Label '$FRLSV," + host + ",", Screen);
-            Do("tap " + host);
+            WaitFor("Row '" + server.Host + "'");
+            Assert.Contains("Label '$FRLSV," + server.Host + ",", Screen);
+            Do("tap " + server.Host);
+            int asked = server.Received("FRGSN");
             Do("tap OK");
-            // Replies go out once the restarted connection has heard from the server again.
-            Do("wait 1000");
+            Until(() => server.Received("FRGSN") > asked, "the names asked for");
+        }
+
+        /// <summary>Lets the app run until the condition holds.</summary>
+        public void Until(Func<bool> condition, string what, int milliseconds = 8000)
+        {
+            DateTime end = DateTime.UtcNow.AddMilliseconds(milliseconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < end, "no " + what + ":\n" + Screen);
+                Do("wait 100");
+            }
         }
 
         public MainPage Main => (MainPage)((NavigationPage)StandInDevice.App.MainPage).RootPage;

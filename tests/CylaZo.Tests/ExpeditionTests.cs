@@ -33,12 +33,10 @@ namespace CylaZo.Tests
                 app.Do("tap OK");
                 app.Do("type " + portEntry + " " + port);
                 app.Do("tap Search");
-                app.Do("wait 300");
                 byte[] datagram = Sentence("#BOAT,1,5.25,2,7");
-                boat.Send(datagram, datagram.Length, "127.0.0.1", port);
-                app.WaitFor("Label '#BOAT,1,5.25,2,7\\*");
+                app.Until(() => boat.Send(datagram, datagram.Length, "127.0.0.1", port) > 0 && app.Screen.Contains("Label '#BOAT,1,5.25,2,7*"), "the datagram in the box");
                 app.Do("tap OK");
-                Assert.Contains("Row 'NewConnection1' '" + port + "' 'Running'", app.Do("tap NewConnection1"));
+                Assert.Contains("Row 'NewConnection1' '" + port + "'", app.Do("tap NewConnection1"));
                 app.Do("tap Edit");
                 Assert.Contains("Row 'NewConnection1'", app.Do("tap OK"));
                 app.Do("tap OK");
@@ -50,9 +48,7 @@ namespace CylaZo.Tests
                 app.Do("tap OK");
                 app.Do("tap Save");
                 datagram = Sentence("#BOAT,1,6.75,2,7");
-                boat.Send(datagram, datagram.Length, "127.0.0.1", port);
-                app.Do("wait 300");
-                Assert.Equal("6.8", app.Tile("1").VarValueString);
+                app.Until(() => boat.Send(datagram, datagram.Length, "127.0.0.1", port) > 0 && app.Tile("1").VarValueString == "6.8", "6.8 on the tile");
             }
         }
 

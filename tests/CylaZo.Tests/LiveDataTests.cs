@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using PDALib;
 using Xamarin.Forms;
 using Xunit;
@@ -19,7 +20,7 @@ namespace CylaZo.Tests
             using (ServerOnLoopback server = new ServerOnLoopback("TESTBOAT", "BS\tTWA\tTWS\tTWD\n6.54\t42\t14.25\t225\n"))
             using (AppOnDevice app = new AppOnDevice())
             {
-                app.Connect(server.Port, "TESTBOAT");
+                app.Connect(server);
                 app.Do("tap OK");
 
                 app.WaitFor("Label '- Page1 \\(Default\\) -'");
@@ -61,8 +62,7 @@ namespace CylaZo.Tests
                 Assert.Equal("Not Registered", connection.Status);
                 Assert.Equal("You have reached the maximum number of devices connected", connection.Message);
                 Assert.False(connection.CheckIncomingData());
-                app.Do("wait 600");
-                Assert.Contains(app.Main.Content.LogicalChildren(), e => e is Label label && label.BackgroundColor == Color.Red);
+                app.Until(() => app.Main.Content.LogicalChildren().Any(e => e is Label label && label.BackgroundColor == Color.Red), "a red title");
 
                 Decode(connection, server.CodeFrame(FrameType.FRACK, "H"));
                 Assert.Equal("Running", connection.Status);

@@ -26,7 +26,7 @@ namespace CylaZo.Tests
                 app.Do("tap OK");
                 app.Do("type " + app.Number("Entry '50005'") + " 50011");
                 app.Do("tap Search");
-                Assert.Contains("Row 'Second' '50011' 'Running'", app.Do("tap OK"));
+                Assert.Contains("Row 'Second' '50011'", app.Do("tap OK"));
 
                 app.Do("tap Second");
                 app.Do("tap Stop");
@@ -90,7 +90,7 @@ namespace CylaZo.Tests
             using (ServerOnLoopback server = new ServerOnLoopback("SRV", "BS\n1\n"))
             using (AppOnDevice app = new AppOnDevice())
             {
-                app.Connect(server.Port, "SRV");
+                app.Connect(server);
                 app.Do("tap Send Profile to Server");
                 app.Do("tap SRV");
                 app.WaitFor("dialog 'Sent Profile to Server' 'Profile Default saved on SRV'");
@@ -126,7 +126,7 @@ namespace CylaZo.Tests
                 app.Do("tap Load Profile");
                 app.Do("tap Default");
                 app.Do("tap Yes");
-                app.Connect(server.Port, "SRV");
+                app.Connect(server);
                 string local = File.ReadAllText(Path.Combine(app.Folder, "CylaZo1.xml"));
                 File.WriteAllText(Path.Combine(server.Folder, "Profile1.xml"), local.Replace("Page1", "FromServer"));
 

@@ -133,7 +133,7 @@ namespace CylaZo.Tests
             using (ServerOnLoopback server = new ServerOnLoopback("SRV", "BS\tTWA\n6.5\t40\n"))
             using (AppOnDevice app = new AppOnDevice())
             {
-                app.Connect(server.Port, "SRV");
+                app.Connect(server);
                 app.Do("tap OK");
                 app.Do("doubletap " + app.Number("ucVarValue"));
                 app.Do("pick " + app.Number("Picker '' = 'NORMAL'") + " SET_VALUE");
@@ -146,9 +146,8 @@ namespace CylaZo.Tests
                 app.Do("toggle " + app.Number("Switch off"));
                 app.Do("tap Set Value");
                 app.WaitFor("Label 'Page1");
-                app.Do("wait 1200");
-
-                Assert.Equal("8.5", app.Tile("BS").VarValueString);
+                app.Until(() => app.Tile("BS").VarValueString == "8.5", "8.5 on the tile");
+                app.Until(() => server.Received("FRESV") == 1, "the value saved");
                 Assert.Equal("BS\t8.5", File.ReadAllText(Path.Combine(server.Folder, "data.saved.txt")).Trim());
 
                 app.Do("doubletap " + app.Number("ucVarSet"));
