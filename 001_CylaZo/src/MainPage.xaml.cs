@@ -454,11 +454,11 @@ namespace CylaZo
             if (index > -1)
             {
                 // The edited page takes the old one's place in myPages, the layout (after lbName)
-                // and the profile, and stays in front with its new name.
+                // and the profile, and stays in front with its new name. The "ConfigPage" message
+                // that follows saves the profile.
                 myPages[index] = newPage;
                 MainLayout.Children[index + 1] = newPage;
                 oldPage.PageXml.ParentNode.ReplaceChild(newPage.PageXml, oldPage.PageXml);
-                myProfileMngr.CurrentProfile.SaveProfile();
                 PageToFront(index);
             }
         }

@@ -206,7 +206,6 @@ namespace CylaZo.Forms
                                 return true;
                             }
                             FDProfile profile = myProfile.ProfileMngr.FindProfileByName(sProfileName);
-                            string sXml = sArg;
                             if (profile != null)
                             {
                                 // The existing profile is overwritten and loaded only when the
@@ -220,7 +219,7 @@ namespace CylaZo.Forms
                                             "Change the name of the existing profile if you want to load a profile with the same name", "OK");
                                         return;
                                     }
-                                    LoadServerProfile(profile, sXml);
+                                    LoadServerProfile(profile, sArg);
                                 });
                                 return true;
                             }
@@ -233,7 +232,7 @@ namespace CylaZo.Forms
                             }
                             // This reloads the form from the saved profile, which replaces
                             // myDataSources, so the loop over the sources ends here.
-                            LoadServerProfile(profile, sXml);
+                            LoadServerProfile(profile, sArg);
                             return true;
                         }
                     }
