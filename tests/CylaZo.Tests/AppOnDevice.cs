@@ -92,6 +92,18 @@ namespace CylaZo.Tests
             }
         }
 
+        /// <summary>
+        /// Leaves the Connections form for the main page with the first connection reading the
+        /// frames of host H.
+        /// </summary>
+        public UdpVelnonorDisplay ReadingHostH()
+        {
+            Do("tap OK");
+            UdpVelnonorDisplay connection = (UdpVelnonorDisplay)Profile.DataSourceList[0];
+            connection.RemoteHost = "H";
+            return connection;
+        }
+
         public MainPage Main => (MainPage)((NavigationPage)StandInDevice.App.MainPage).RootPage;
 
         public FDProfile Profile => Main.ProfileMngr.CurrentProfile;

@@ -53,9 +53,7 @@ namespace CylaZo.Tests
         {
             using (AppOnDevice app = new AppOnDevice())
             {
-                app.Do("tap OK");
-                UdpVelnonorDisplay connection = (UdpVelnonorDisplay)app.Profile.DataSourceList[0];
-                connection.RemoteHost = "H";
+                UdpVelnonorDisplay connection = app.ReadingHostH();
                 PDACommunication server = new PDACommunication(DeviceType.SERVER);
 
                 Decode(connection, server.CodeFrame(FrameType.FRNCK, "H"));
@@ -75,9 +73,7 @@ namespace CylaZo.Tests
         {
             using (AppOnDevice app = new AppOnDevice())
             {
-                app.Do("tap OK");
-                UdpVelnonorDisplay connection = (UdpVelnonorDisplay)app.Profile.DataSourceList[0];
-                connection.RemoteHost = "H";
+                UdpVelnonorDisplay connection = app.ReadingHostH();
                 PDACommunication server = new PDACommunication(DeviceType.SERVER);
 
                 Decode(connection, server.CodeFrame(FrameType.FRRVA, "H", "TWS", "12.34"));

@@ -91,9 +91,7 @@ namespace CylaZo.Tests
             string folder = Directory.CreateTempSubdirectory().FullName;
             using (AppOnDevice app = new AppOnDevice(folder))
             {
-                app.Do("tap OK");
-                ((UdpVelnonorDisplay)app.Profile.DataSourceList[0]).RemoteHost = "H";
-                app.Profile.DataSourceList[0].DecodeData(new PDACommunication(DeviceType.SERVER).CodeOutNames("H", new List<string> { "BS", "TWA", "HEEL" }));
+                app.ReadingHostH().DecodeData(new PDACommunication(DeviceType.SERVER).CodeOutNames("H", new List<string> { "BS", "TWA", "HEEL" }));
                 app.Do("doubletap " + app.Number("ucVarValue"));
                 app.Do("pick " + app.Number("Picker '' = 'NORMAL'") + " BAR_H");
                 app.Do("tap Change Var");
