@@ -208,11 +208,11 @@ namespace CylaZo
                 newNode.SetAttribute("TYPE", "0");
                 newNode.SetAttribute("DECIMAL", "1");
                 newNode.SetAttribute("SIZE", "1");
+                newNode.SetAttribute("BorderColor", Color.Gray.ToHex());
+                newNode.SetAttribute("BackColor", Color.White.ToHex());
+                newNode.SetAttribute("ForeColor", Color.Black.ToHex());
 
                 ucVarValue newData = new ucVarValue(newNode, myPage);
-                newData.VarBorderColor = Color.Gray;
-                newData.VarBackColor = Color.White;
-                newData.VarForeColor = Color.Black;
 
                 myVars.Add(newData);
                 myPage.Controls.Children.Add(newData);

@@ -102,6 +102,29 @@ namespace CylaZo.Tests
         }
 
         [Fact]
+        public void APageAddedInNightViewGetsDayColoursAndShowsTheNightOnes()
+        {
+            using (AppOnDevice app = new AppOnDevice())
+            {
+                app.Do("tap OK");
+                app.Do("tap Night View");
+                app.Do("tap Pages");
+                app.Do("tap Add a new page");
+                app.Do("type " + app.Number("Entry '") + " Night2");
+                app.Do("pick " + app.Number("Picker 'Number of Rows'") + " 2");
+                Assert.Contains("Label 'Night2 (Default)'", app.Do("tap OK"));
+
+                Assert.Equal(2, app.Tiles().Count);
+                Assert.All(app.Tiles(), t => Assert.Equal(new[] { Color.Black, Color.White }, new[] { t.VarBackColor, t.VarForeColor }));
+                Assert.All(app.Profile.XMlProfile.DocumentElement["Pages"].ChildNodes[1].SelectNodes("*/Var0").Cast<System.Xml.XmlElement>(), v =>
+                {
+                    Assert.Equal(new[] { "#FF808080", "#FFFFFFFF", "#FF000000", "" },
+                        new[] { "BorderColor", "BackColor", "ForeColor", "BackNightColor" }.Select(v.GetAttribute));
+                });
+            }
+        }
+
+        [Fact]
         public void LockHidesToolbarAndTitleAndADoublePressAsksToUnlock()
         {
             using (AppOnDevice app = AppWithThreePages())
