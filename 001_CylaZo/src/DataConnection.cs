@@ -365,13 +365,13 @@ namespace CylaZo {
         }
         public bool StatusHasChanged {
             get {
-                // Returns false once per change while recording the new status, and true while the
+                // Returns true once per change while recording the new status, and false while the
                 // status stays the same.
                 if (myPrevConnetionStatus != ConnectionStatus) {
                     myPrevConnetionStatus = ConnectionStatus;
-                    return false;
+                    return true;
                 }
-                return true;
+                return false;
             }
         }
         public FDProfile Profile {

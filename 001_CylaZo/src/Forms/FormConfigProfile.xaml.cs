@@ -96,7 +96,7 @@ namespace CylaZo.Forms
             for (int i = 0; i < myDataSources.Count; i++)
             {
                 myDataSources[i].CheckIncomingData();
-                if (!myDataSources[i].StatusHasChanged)
+                if (myDataSources[i].StatusHasChanged)
                 {
                     // Replacing the item with itself at the same index makes the
                     // ObservableCollection raise change events, so the ListView redraws the row
