@@ -250,7 +250,8 @@ namespace CylaZo {
         }
         //======================================
         private void ThreadUDP() {
-            while (myRunning) {
+            // A thread that InitConnection has replaced ends too, even if myRunning is true again.
+            while (myRunning && myThread == Thread.CurrentThread) {
                 try {
                     if (myReadUDP != null) {
                         // Blocks until a datagram arrives and stores its sender in myIPend.
@@ -285,6 +286,8 @@ namespace CylaZo {
                     Thread.Sleep(1000);
                 }
             }
+            // The socket now belongs to the thread that replaced this one.
+            if (myThread != Thread.CurrentThread) return;
             try {
                 if (myReadUDP != null) {
                     myReadUDP.Close();
