@@ -439,14 +439,11 @@ namespace CylaZo.Forms
             {
                 return;
             }
-            // Connections are closed before the create can fail, so after an error the form shows
-            // an empty list and the old profile stays current.
-            ClearConnections();
             // Create
             string sMsgError = "";
             // The name comes from the profile count. For example, with 3 profiles it is
-            // "Profile3". After a deletion this name may already exist, and CreateProfile then
-            // reports an error through sMsgError.
+            // "Profile3". After a deletion this name may already exist; CreateProfile reports
+            // through sMsgError only a failure to write the files.
             string sProfileName = "Profile"+myProfile.ProfileMngr.Profiles.Count.ToString();
             FDProfile newProfile = myFM.ProfileMngr.CreateProfile(sProfileName, out sMsgError);
             if (sMsgError != "")
@@ -454,6 +451,9 @@ namespace CylaZo.Forms
                 await DisplayAlert("Error", "Error creating the new profile", "OK");
                 return;
             }
+            // Connections are closed only once the new profile exists, so after an error the form
+            // keeps them and the old profile stays current.
+            ClearConnections();
             myFM.LoadProfile(newProfile);
             InitForm();
         }
@@ -464,7 +464,6 @@ namespace CylaZo.Forms
             {
                 return;
             }
-            ClearConnections();
             // Clone
             string sError="";
             FDProfile newProfile = myFM.ProfileMngr.CloneProfile(myProfile, myAutoconnect, out sError);
@@ -473,6 +472,8 @@ namespace CylaZo.Forms
                 await DisplayAlert("Error cloning this profile", sError, "OK");
                 return;
             }
+            // As for a new profile, the connections are kept when the clone fails.
+            ClearConnections();
             myFM.LoadProfile(newProfile);
             InitForm();
         }
