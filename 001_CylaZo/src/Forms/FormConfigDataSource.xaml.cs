@@ -16,6 +16,7 @@ namespace CylaZo.Forms
     private FDProfile myProfile;
     private string myConnectionName;
     private bool myAutoRunning;
+    private bool myRunningTimer;
     //
     public FormConfigDataSource(DataConnection connection, FDProfile profile)
     {
@@ -55,6 +56,7 @@ namespace CylaZo.Forms
       chkAuto.IsToggled = myAutoRunning;
       //
       // Start a timer in case the object needs to run it
+      myRunningTimer = true;
       Device.StartTimer(new TimeSpan(0, 0, 0, 0, 500), OnTimer);
     }
     //
@@ -66,8 +68,8 @@ namespace CylaZo.Forms
     {
       if (myDataConfig != null)
         myDataConfig.OnTimer();
-      // Returning true keeps the 500 ms timer running, even after the page closes.
-      return true;
+      // The 500 ms timer runs until OK or Cancel closes the page.
+      return myRunningTimer;
     }
     //
     /// <summary>
@@ -126,6 +128,7 @@ namespace CylaZo.Forms
       Xamarin.Forms.MessagingCenter.Send<FormConfigDataSource, DataConnection>
         (this, "DataConfig", myDataConnection);
       // Listeners on "DataConfig" receive the connection before the page closes.
+      myRunningTimer = false;
       await Navigation.PopModalAsync();
     }
     //
@@ -138,6 +141,7 @@ namespace CylaZo.Forms
       myDataConfig.RevertValues();
       //
       // Just exit from modal page
+      myRunningTimer = false;
       await Navigation.PopModalAsync();
     }
     //
@@ -164,6 +168,9 @@ namespace CylaZo.Forms
           // is built before the page shows; a type name with no case here leaves myDataConfig null
           // and Init throws.
           myDataConfig = new UserControls.ucDataConfigFaroUdp(this);
+          // A connection made for another type is replaced again by one of this type
+          if (!(myDataConnection is UdpVelnonorDisplay))
+            myDataConnection = myProfile.CreateDataSource(0, port, name);
           break;
         //
         case "EXPEDITION":

@@ -9,6 +9,7 @@ namespace CylaZo.UserControls
     {
         UdpExpedition myDataSource;
         int myOldPort;
+        int myOldStatus;
 
         public ucDataConfigExpeditionUdp(Page DisplayPage) : base(DisplayPage)
         {
@@ -24,6 +25,7 @@ namespace CylaZo.UserControls
                 return;
             myDataSource = (UdpExpedition)dataSource;
             myOldPort = myDataSource.Port;
+            myOldStatus = myDataSource.ConnectionStatus;
             txtPort.Text = myOldPort.ToString();
 
         }
@@ -46,8 +48,14 @@ namespace CylaZo.UserControls
         public override void RevertValues()
         {
             base.RevertValues();
-            // Restores the port captured in Init, not the last applied one.
-            myDataSource.Port = myOldPort;
+            // Restores the port captured in Init, not the last applied one. A port applied with
+            // Search is undone on the connection too: it listens on the old port again, or is
+            // closed if it was not running.
+            if (myDataSource.Port != myOldPort)
+            {
+                myDataSource.Port = myOldPort;
+                if (myOldStatus == 0) myDataSource.CloseConnection(); else myDataSource.InitConnection();
+            }
         }
 
         void btApply_Click(System.Object sender, System.EventArgs e)
@@ -62,7 +70,7 @@ namespace CylaZo.UserControls
             {
                 if (DisplayPage != null)
                     DisplayPage.DisplayAlert("Udp Port error", "Please enter a valid UDP port number between 1024 and 65535", "OK");
-                txtPort.Text = myOldPort.ToString();
+                txtPort.Text = myDataSource.Port.ToString();
                 return;
             }
             // A port already held by any other source in the same profile is rejected; the
@@ -73,7 +81,7 @@ namespace CylaZo.UserControls
                 {
                     if (DisplayPage != null)
                         DisplayPage.DisplayAlert("Udp Port error", "This port is already in use", "OK");
-                    txtPort.Text = myOldPort.ToString();
+                    txtPort.Text = myDataSource.Port.ToString();
                     return;
                 }
             }

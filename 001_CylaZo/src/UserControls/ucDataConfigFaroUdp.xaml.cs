@@ -14,6 +14,7 @@ namespace CylaZo.UserControls
         //
         private UdpVelnonorDisplay myDataSource;
         private int myOldPort;
+        private int myOldStatus;
         private string myOldRemoteHost;
         //
         public IList<string> myListHost { get; private set; }
@@ -44,6 +45,7 @@ namespace CylaZo.UserControls
 
             // And save everything we might want to set back to...
             myOldPort = myDataSource.Port;
+            myOldStatus = myDataSource.ConnectionStatus;
             myOldRemoteHost = myDataSource.RemoteHost;
 
             // Init the UI
@@ -132,8 +134,13 @@ namespace CylaZo.UserControls
             base.RevertValues();
 
             // Port and host go back to the values captured in Init, undoing a Search that changed
-            // the port.
-            myDataSource.Port = myOldPort;
+            // the port: the connection listens on the old port again, or is closed if it was not
+            // running.
+            if (myDataSource.Port != myOldPort)
+            {
+                myDataSource.Port = myOldPort;
+                if (myOldStatus == 0) myDataSource.CloseConnection(); else myDataSource.InitConnection();
+            }
             myDataSource.RemoteHost = myOldRemoteHost;
         }
 
@@ -167,7 +174,7 @@ namespace CylaZo.UserControls
             {
                 if (DisplayPage!=null)
                     DisplayPage.DisplayAlert("Udp Port error", "Please enter a valid UDP port number between 1024 and 65535", "OK");
-                txtPort.Text = myOldPort.ToString();
+                txtPort.Text = myDataSource.Port.ToString();
                 return;
             }
 
@@ -182,7 +189,7 @@ namespace CylaZo.UserControls
                 {
                     if (DisplayPage != null)
                         DisplayPage.DisplayAlert("Udp Port error", "This port is already in use", "OK");
-                    txtPort.Text = myOldPort.ToString();
+                    txtPort.Text = myDataSource.Port.ToString();
                     return;
                 }
             }
