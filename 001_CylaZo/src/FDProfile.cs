@@ -487,6 +487,7 @@ namespace CylaZo
                         myStreamWriter.Write(eReader.ReadToEnd());
                         CloseLogFile();
                     }
+                    eReader.Close();
                 }
                 catch
                 {

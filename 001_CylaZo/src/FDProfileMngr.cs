@@ -27,15 +27,17 @@ namespace CylaZo
             myProfilesPath = Path.Combine(strFolder, "FDProfiles.xml");
             try
             {
-                // A missing index file is replaced by one holding a single "Default" profile, with
-                // file CylaZo.xml and index 0. Any other load error leaves the document empty,
-                // and the loop below then fails silently.
+                // A missing index file, or one that is not well-formed XML, is replaced by one
+                // holding a single "Default" profile, with file CylaZo.xml and index 0. Any other
+                // load error leaves the document empty, and the loop below then fails silently.
                 myProfilesDocument.Load(myProfilesPath);
             }
             catch (Exception ex)
             {
-                if (ex is FileNotFoundException)
+                if (ex is FileNotFoundException || ex is XmlException)
                 {
+                    // Drops what a failed load has read before the error.
+                    myProfilesDocument.RemoveAll();
                     XmlDeclaration eDecl = myProfilesDocument.CreateXmlDeclaration("1.0", "UTF-8", "yes");
                     myProfilesDocument.AppendChild(eDecl);
                     myProfilesDocument.AppendChild(myProfilesDocument.CreateElement("VELNONORDisplay"));
