@@ -21,6 +21,10 @@ namespace CylaZo.Forms
 
             InitializeComponent();
 
+            // Filled once, so a value typed before a rotation is kept.
+            lblVarName.Text = myVar.VarName;
+            txtValue.Text = myVar.VarValueString;
+
             // Exact type checks: a subclass of ucVarSet or ucVarSelect gets neither branch and
             // keeps the default numeric entry.
             if (myVar.GetType() == typeof(ucVarSet))
@@ -113,11 +117,6 @@ namespace CylaZo.Forms
             {// landscaped
                 laySet.Orientation = StackOrientation.Horizontal;
             }
-
-            // Filled on every size change, so a value typed before a rotation is replaced with
-            // VarValueString.
-            lblVarName.Text = myVar.VarName;
-            txtValue.Text = myVar.VarValueString;
 
             txtValue.WidthRequest = btnSet.Width;
             for (int i = 0; i < layDetails.Children.Count; i++)
