@@ -70,16 +70,17 @@ namespace CylaZo.UserControls
         //LOAD ATTRIBUTES
         void LoadAttributes()
         {
-            // Any failure, e.g. a non-numeric NumOptions making Convert.ToInt32 throw, is
-            // swallowed; fields set before the throw keep their values and the rest keep defaults.
+            // Any failure is swallowed; fields set before it keep their values and the rest keep
+            // defaults. A NumOptions that is not a number keeps the default.
             try
             {
                 string Aux;
                 XmlElement myVarElement = VarXml as XmlElement;
                 Aux = myVarElement.GetAttribute("NumOptions");
-                if (Aux != "")
+                int iNumOptions;
+                if (int.TryParse(Aux, out iNumOptions))
                 {
-                    myNumOptions = Convert.ToInt32(Aux);
+                    NumOptions = iNumOptions;
                 }
                 Aux = myVarElement.GetAttribute("IsReadOnly");
                 if (Aux == "1")
@@ -249,8 +250,7 @@ namespace CylaZo.UserControls
             {
                 myValue = myNumOptions - 1;
             }
-            // Relies on myOptions holding at least NumOptions entries; a NumOptions above
-            // MaxNumOptions would go past the list.
+            // myOptions holds MaxNumOptions entries, and NumOptions stays within 1..MaxNumOptions.
             VarValueString = myOptions[myValue];
         }
         public override void OnDrawVar(SKCanvas varCanvas)
@@ -259,8 +259,11 @@ namespace CylaZo.UserControls
             varCanvas.DrawText(VarAlias, myAliasPoint, myAliasPaint);
             varCanvas.DrawText(VarValueString, myValuePoint, myValuePaint);
         }
+        /// <summary>
+        /// Kept within 1..MaxNumOptions, the options the list and the dialog hold.
+        /// </summary>
         public int NumOptions
-        { get { return myNumOptions; } set { myNumOptions = value; } }
+        { get { return myNumOptions; } set { myNumOptions = Math.Max(1, Math.Min(value, myMaxNumOptions)); } }
         public bool IsReadOnly
         { get { return myIsReadOnly; } set { myIsReadOnly = value; } }
         public bool IsSave
