@@ -83,8 +83,9 @@ namespace CylaZo.UserControls
                 }
             }
             // From here on, changing an element count adds or removes that column's height
-            // pickers.
+            // pickers. A column with no vars gets its height picker now.
             myIsInit = true;
+            ucConfigPageColumns_ValueChanged(null, null);
             numElem1.WidthRequest = myPickerWidth;
             numSize1.WidthRequest = myPickerWidth;
             numElem1.Title = "N.Elements Col " + 1;
@@ -182,6 +183,7 @@ namespace CylaZo.UserControls
                 }
                 offW = offW + w * vS;
             }
+            paintRect.Dispose();
         }
         /// <summary>
         /// Registers the column in all four lists before selecting "1". The selection fires

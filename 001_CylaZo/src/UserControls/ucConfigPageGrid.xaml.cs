@@ -105,6 +105,7 @@ namespace CylaZo.UserControls
                 for (int i = 1; i < rows; i++)
                     canvas.DrawLine(width * i, 0, width * i, height, p);
             }
+            p.Dispose();
         }
         private void ucConfigPageGrid_ValueChanged(object sender, EventArgs e)
         {

@@ -90,8 +90,9 @@ namespace CylaZo.UserControls
                 }
             }
             // Set only after all rows and width pickers match PageStruct, so later picker changes
-            // are reconciled by the event handler.
+            // are reconciled by the event handler. A row with no vars gets its width picker now.
             myIsInit = true;
+            ucConfigPageColumns_ValueChanged(null, null);
             numElem1.WidthRequest = myPickerWidth;
             numSize1.WidthRequest = myPickerWidth;
             numElem1.Title = "N.Elements Row 1";
@@ -199,6 +200,7 @@ namespace CylaZo.UserControls
                 }
                 oldHeight += myHeight * iX;
             }
+            pLine.Dispose();
         }
 
         /// <summary>
