@@ -139,13 +139,14 @@ namespace CylaZo
             index = myVars.IndexOf(oldVar);
             if (index > -1)
             {
+                int childIndex = myPage.Controls.Children.IndexOf(oldVar);
                 myVars.Remove(oldVar);
                 myPage.Controls.Children.Remove(oldVar);
                 myXml.RemoveChild(oldVar.VarXml);
                 // The new control gets names and its not-found state before it is shown.
                 newVar.UpdateNames(newVar.DataSource);
                 newVar.OnNoFound();
-                myPage.Controls.Children.Add(newVar);
+                myPage.Controls.Children.Insert(childIndex, newVar);
                 myVars.Insert(index, newVar);
                 // The old XML child is already removed, so the remaining children line up with the
                 // list without the new entry; ChildNodes[index] is the node that should follow it.
