@@ -20,6 +20,7 @@ namespace CylaZo.Forms
         private FDProfile myProfile;
         private double myWidth;
         private double myHeight;
+        private bool myRunningTimer;
 
 
         public FormConfigVar()
@@ -103,6 +104,7 @@ namespace CylaZo.Forms
             myAuxVar.InitGraphics();
 
             // Temporizador
+            myRunningTimer = true;
             Device.StartTimer(new TimeSpan(0, 0, 0, 0, 500), OnTimer);
             // Color change event
             MessagingCenter.Subscribe<FormChooseColor, Color>(this, "ConfigColor", (sender, arg) =>
@@ -121,9 +123,9 @@ namespace CylaZo.Forms
         private bool OnTimer()
         {
             // The preview reads live values from its own data source, the one picked in the
-            // form. Returning true keeps the timer repeating.
+            // form. The timer repeats until Save or Cancel closes the form.
             myAuxVar.UpdateValues(myAuxVar.DataSource);
-            return true;
+            return myRunningTimer;
         }
 
         protected override void OnSizeAllocated(double width, double height)
@@ -160,11 +162,16 @@ namespace CylaZo.Forms
             myAuxVar.VarIndex = myAuxVar.VarNameList.IndexOf(myAuxVar.VarName);
             myAuxVar.VarPicture.InvalidateSurface();
             
+            // A closed form stops its timer and no longer follows the colour picker.
+            myRunningTimer = false;
+            MessagingCenter.Unsubscribe<FormChooseColor, Color>(this, "ConfigColor");
             await Navigation.PopModalAsync();
         }
 
         private async void Cancel_Clicked(object sender, EventArgs e)
         {
+            myRunningTimer = false;
+            MessagingCenter.Unsubscribe<FormChooseColor, Color>(this, "ConfigColor");
             await Navigation.PopModalAsync();
         }
 
