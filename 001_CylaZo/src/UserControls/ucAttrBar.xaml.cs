@@ -81,8 +81,10 @@ namespace CylaZo.UserControls
 
         public override void SaveAttributes()
         {
-            myVar.MinValue = Convert.ToDouble(txtMin.Text);
-            myVar.MaxValue = Convert.ToDouble(txtMax.Text);
+            // A limit box that does not hold a number, such as an empty one, keeps the last limit.
+            double tmpLimit;
+            if (double.TryParse(txtMin.Text, out tmpLimit)) myVar.MinValue = tmpLimit;
+            if (double.TryParse(txtMax.Text, out tmpLimit)) myVar.MaxValue = tmpLimit;
             myVar.IsAbsolute = chkAbs.IsToggled;
             myVar.IsRight = chkRtL.IsToggled;
             myVar.IsZero = chkZero.IsToggled;

@@ -156,9 +156,11 @@ namespace CylaZo.UserControls
 					if (myStr != "") myCol = Xamarin.Forms.Color.FromHex(myStr);
 					myColors.Add(myCol);
 
+					// A value that does not parse is 0 too, so the band count stays that of the
+					// lists.
 					double myVal = 0;
 					myStr = myXmlEle.GetAttribute("Value" + i.ToString());
-					if (myStr != "") myVal = Convert.ToDouble(myStr);
+					if (myStr != "") double.TryParse(myStr, out myVal);
 					myValues.Add(myVal);
 				}
 			}
@@ -318,7 +320,7 @@ namespace CylaZo.UserControls
 				for (int i = 1; i <= myNumColors; i++)
 				{
 					myXmlEle.SetAttribute("Color" + i.ToString(), myColors[i - 1].ToHex());
-					myXmlEle.SetAttribute("Value" + i.ToString(), myValues[i - 1].ToString(VarFormat));
+					myXmlEle.SetAttribute("Value" + i.ToString(), myValues[i - 1].ToString());
 				}
 			}
 			catch { }

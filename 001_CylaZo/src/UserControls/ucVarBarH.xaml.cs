@@ -79,6 +79,7 @@ namespace CylaZo.UserControls
 				// always holds unless Min exceeds Max.
 				if (isMiddle) varCanvas.DrawLine(myMidPos + myBarRect.Left, myBarRect.Top, myMidPos + myBarRect.Left, myBarRect.Bottom, myRectPaint);
 				varCanvas.DrawLine(myBarRect.Left, myBarRect.Bottom, myBarRect.Right, myBarRect.Bottom, myRectPaint);
+				myRectPaint.Dispose();
 			}
 		}
 

@@ -76,6 +76,7 @@ namespace CylaZo.UserControls
 				varCanvas.DrawRect(myBarRect, myRectPaint);
 				if (isMiddle) varCanvas.DrawLine(myBarRect.Left, myMidPos + myBarRect.Top, myBarRect.Right, myMidPos + myBarRect.Top, myRectPaint);
 				varCanvas.DrawLine(myBarRect.Left, myBarRect.Bottom, myBarRect.Right, myBarRect.Bottom, myRectPaint);
+				myRectPaint.Dispose();
 			}
 		}
 
