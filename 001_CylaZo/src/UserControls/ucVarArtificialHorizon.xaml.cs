@@ -265,6 +265,8 @@ namespace CylaZo.UserControls
 				    //ancho del stroke, en base a los mínimos y máximos!
                     myPatchPaint.StrokeWidth = (float)(myMaxSize - myMinSize);
 
+				    // The patches are placed beside this size's square, so it is set first.
+				    myContourRect.SetRect(r, rad, rad);
 				    ResizePatches();
 				    myWinWidth = (float)(myMinSize - myMinFrame);
 				    myWinHeight = (float)(myMinSize - myMinFrame);
@@ -585,6 +587,7 @@ namespace CylaZo.UserControls
 			path.Close();
 			varCanvas.DrawPath(path, myBodyPaint);
 			varCanvas.DrawPath(path, myLinePaint);
+			path.Dispose();
 		}
 
 		private void DrawTgtRoll(SKCanvas varCanvas)
@@ -616,6 +619,7 @@ namespace CylaZo.UserControls
 			path.Close();
 			varCanvas.DrawPath(path, myStbdPaint);
 			varCanvas.DrawPath(path, myLinePaint);
+			path.Dispose();
 
 			varCanvas.Restore();
 		}
