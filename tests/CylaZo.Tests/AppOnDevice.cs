@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using CylaZo.UserControls;
 using Xamarin.Forms;
@@ -107,6 +108,13 @@ namespace CylaZo.Tests
         public MainPage Main => (MainPage)((NavigationPage)StandInDevice.App.MainPage).RootPage;
 
         public FDProfile Profile => Main.ProfileMngr.CurrentProfile;
+
+        /// <summary>
+        /// The form on the screen (the page in the top modal NavigationPage), held so weakly that it
+        /// can go once the app drops it.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public WeakReference FormHeldWeakly() => new WeakReference(((NavigationPage)Main.Navigation.ModalStack.Last()).CurrentPage);
 
         /// <summary>The tiles of the page on the screen, in their order.</summary>
         public List<ucVar> Tiles()

@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Xml;
 using Xunit;
 
@@ -43,6 +45,61 @@ namespace CylaZo.Tests
                 Assert.Contains("<Second SRCTYPE=\"0\" KEY=\"1\" PORT=\"50011\"", saved);
                 Assert.DoesNotContain("<VelnonorDisplayUdp", saved);
                 Assert.Contains("AUTOCONNECT=\"1\"", saved);
+            }
+        }
+
+        [Fact]
+        public void ATypePickedAndPickedBackGivesAConnectionOfThatType()
+        {
+            using (AppOnDevice app = new AppOnDevice())
+            {
+                app.Do("tap Add");
+                app.Do("tap Yes");
+                app.Do("pick #2 EXPEDITION");
+                app.Do("pick #2 FARO_DISPLAY");
+                app.Do("type " + app.Number("Entry '50005'") + " 50011");
+                app.Do("tap Search");
+                app.Do("wait 600");
+                Assert.Contains("Row 'NewConnection1' '50011'", app.Do("tap OK"));
+                app.Do("tap OK");
+                Assert.IsType<UdpVelnonorDisplay>(app.Profile.DataSourceList[1]);
+            }
+        }
+
+        [Fact]
+        public void ASearchCancelledLeavesTheConnectionOnItsOldPortAndTheFormStops()
+        {
+            int port = AppOnDevice.FreePortPair();
+            using (AppOnDevice app = new AppOnDevice())
+            {
+                app.Do("tap Edit");
+                WeakReference form = app.FormHeldWeakly();
+                app.Do("type " + app.Number("Entry '50005'") + " " + port);
+                app.Do("tap Search");
+                app.Do("tap Cancel");
+                Assert.Equal(50005, app.Profile.DataSourceList[0].Port);
+                using (new UdpClient(port))
+                {
+                }
+
+                app.Do("wait 600");
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                Assert.False(form.IsAlive);
+            }
+        }
+
+        [Fact]
+        public void ACreateThatFailsKeepsTheConnections()
+        {
+            using (AppOnDevice app = new AppOnDevice())
+            {
+                Directory.CreateDirectory(Path.Combine(app.Folder, "CylaZo1.xml"));
+                app.Do("tap Create a new Profile");
+                Assert.Contains("'Error creating the new profile'", app.Do("tap Yes"));
+                Assert.Contains("Row 'VelnonorDisplayUdp'", app.Do("tap OK"));
+                app.Do("tap OK");
+                Assert.Contains("<VelnonorDisplayUdp ", File.ReadAllText(Path.Combine(app.Folder, "CylaZo.xml")));
             }
         }
 
