@@ -58,6 +58,28 @@ namespace CylaZo.Tests
         }
 
         [Fact]
+        public void RowsAndColumnsWithNoTilesGetOneOnOk()
+        {
+            string profile =
+                "<VELNONORDisplay AUTOCONNECT=\"1\"><Pages>" +
+                "<Page TYPE=\"1\" NAME=\"Rows\"><Struct0 SIZE=\"1\" /></Page>" +
+                "<Page TYPE=\"2\" NAME=\"Columns\"><Struct0 SIZE=\"1\" /></Page>" +
+                "</Pages></VELNONORDisplay>";
+            using (AppOnDevice app = new AppOnDevice(defaultProfile: profile))
+            {
+                foreach (string name in new[] { "Rows", "Columns" })
+                {
+                    Assert.Contains("Label '" + name + " (Default)'", app.Screen);
+                    app.Do("tap Pages");
+                    app.Do("tap Edit this page");
+                    Assert.Contains("Label '" + name + " (Default)'", app.Do("tap OK"));
+                    Assert.Single(app.Tiles());
+                    app.Do("tap Next");
+                }
+            }
+        }
+
+        [Fact]
         public void ANewPageIsNamedAndCancelDropsIt()
         {
             using (AppOnDevice app = new AppOnDevice())
