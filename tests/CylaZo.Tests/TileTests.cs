@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -86,6 +87,57 @@ namespace CylaZo.Tests
         }
 
         [Fact]
+        public void ASelectTileKeepsItsOptionCountWithinItsOptions()
+        {
+            foreach (string count in new[] { "12", "x" })
+            {
+                using (AppOnDevice app = new AppOnDevice(defaultProfile: KindsProfile.Replace("NumOptions=\"3\"", "NumOptions=\"" + count + "\"")))
+                {
+                    ucVar select = app.Tile("MODE");
+                    select.UpdateValue(11, "11");
+                    Assert.Equal(count == "x" ? "Auto" : "Option10", select.VarValueString);
+                    app.Do("doubletap " + app.Number("ucVarSelect"));
+                    app.Do("tap Config Variable");
+                    app.Do("tap Save");
+                    Assert.Contains("NumOptions=\"" + (count == "x" ? 2 : 10) + "\"", app.Profile.XMlProfile.OuterXml);
+                }
+            }
+        }
+
+        [Fact]
+        public void ABandValueThatDoesNotParseReadsZero()
+        {
+            using (AppOnDevice app = new AppOnDevice(defaultProfile: KindsProfile.Replace("Value1=\"10\"", "Value1=\"x\"")))
+            {
+                ucVarBar bar = (ucVarBar)app.Tile("HEEL");
+                bar.UpdateValue(5, "5");
+                Assert.Equal(new SKColor(255, 255, 0), bar.BarColor());
+                Assert.NotNull(bar.VarPicture.Snapshot);
+            }
+        }
+
+        [Fact]
+        public void ASquareHorizonCoversTheSidesOfItsSquareAfterATurn()
+        {
+            string profile =
+                "<VELNONORDisplay AUTOCONNECT=\"1\"><Pages><Page TYPE=\"0\" NAME=\"Horizon\"><Struct0 SIZE=\"1\">" +
+                "<Var0 NAME=\"HDG\" ALIAS=\"AH\" DECIMAL=\"0\" TYPE=\"21\" SIZE=\"1\" ShapeType=\"2\" BorderColor=\"#FF808080\" /></Struct0></Page>" +
+                "<Page TYPE=\"0\" NAME=\"Tall\" ORIENTATION=\"1\" /></Pages></VELNONORDisplay>";
+            using (AppOnDevice app = new AppOnDevice(defaultProfile: profile))
+            {
+                app.Do("volume down");
+                app.Do("wait 1100");
+                app.Do("volume up");
+                ucVar horizon = app.Tile("HDG");
+                horizon.UpdateValue(90, "90");
+                app.Do("wait 100");
+                SKBitmap drawing = SKBitmap.FromImage(horizon.VarPicture.Snapshot);
+                Assert.True(drawing.Height > drawing.Width);
+                Assert.Equal(new SKColor(128, 128, 128), drawing.GetPixel(drawing.Width / 2, 2));
+            }
+        }
+
+        [Fact]
         public void ATileIsConfiguredSavedAndKeptAcrossARestartAndCancelLeavesIt()
         {
             string folder = Directory.CreateTempSubdirectory().FullName;
@@ -94,6 +146,7 @@ namespace CylaZo.Tests
                 app.ReadingHostH().DecodeData(new PDACommunication(DeviceType.SERVER).CodeOutNames("H", new List<string> { "BS", "TWA", "HEEL" }));
                 app.Do("doubletap " + app.Number("ucVarValue"));
                 app.Do("pick " + app.Number("Picker '' = 'NORMAL'") + " BAR_H");
+                app.Do("type " + app.Number("Entry '0.0'") + " ");
                 app.Do("tap Change Var");
                 app.Do("type " + app.Number("Entry ''") + " he");
                 Assert.DoesNotContain("Row 'BS'", app.Screen);
@@ -108,10 +161,16 @@ namespace CylaZo.Tests
                 Assert.DoesNotContain("Frame (tap) #FFFFFFFF", app.Screen);
                 Assert.Contains("ucVarBarH (double tap)", app.Screen);
                 app.Do("tap Save");
+                Assert.IsType<ucVarBarH>(app.Tiles()[0]);
 
                 app.Do("doubletap " + app.Number("ucVarBarH"));
+                WeakReference form = app.FormHeldWeakly();
                 app.Do("pick " + app.Number("Picker '' = 'BAR_H'") + " ALARM");
                 app.Do("tap Cancel");
+                app.Do("wait 600");
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                Assert.False(form.IsAlive);
             }
             using (AppOnDevice app = new AppOnDevice(folder))
             {
@@ -141,6 +200,8 @@ namespace CylaZo.Tests
                 app.Do("doubletap " + app.Number("ucVarSet"));
                 Assert.Contains("== Set a new value", app.Screen);
                 app.Do("type " + app.Number("Entry '") + " 8.5");
+                MessagingCenter.Send(app.Main, "1");
+                Assert.Contains("Entry '8.5'", app.Do("wait 100"));
                 app.Do("toggle " + app.Number("Switch off"));
                 app.Do("tap Set Value");
                 app.WaitFor("Label 'Page1");
