@@ -116,6 +116,15 @@ namespace CylaZo.Tests
         [MethodImpl(MethodImplOptions.NoInlining)]
         public WeakReference FormHeldWeakly() => new WeakReference(((NavigationPage)Main.Navigation.ModalStack.Last()).CurrentPage);
 
+        /// <summary>Whether a form held weakly is gone once the app has run past a 500 ms timer tick.</summary>
+        public bool Dropped(WeakReference form)
+        {
+            Do("wait 600");
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            return !form.IsAlive;
+        }
+
         /// <summary>The tiles of the page on the screen, in their order.</summary>
         public List<ucVar> Tiles()
         {

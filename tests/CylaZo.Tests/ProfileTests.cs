@@ -81,11 +81,7 @@ namespace CylaZo.Tests
                 using (new UdpClient(port))
                 {
                 }
-
-                app.Do("wait 600");
-                GC.Collect();
-                GC.WaitForPendingFinalizers();
-                Assert.False(form.IsAlive);
+                Assert.True(app.Dropped(form));
             }
         }
 

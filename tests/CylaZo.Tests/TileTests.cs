@@ -167,10 +167,7 @@ namespace CylaZo.Tests
                 WeakReference form = app.FormHeldWeakly();
                 app.Do("pick " + app.Number("Picker '' = 'BAR_H'") + " ALARM");
                 app.Do("tap Cancel");
-                app.Do("wait 600");
-                GC.Collect();
-                GC.WaitForPendingFinalizers();
-                Assert.False(form.IsAlive);
+                Assert.True(app.Dropped(form));
             }
             using (AppOnDevice app = new AppOnDevice(folder))
             {
