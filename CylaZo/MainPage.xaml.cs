@@ -88,7 +88,6 @@ namespace CylaZo
                         myProfileMngr.CurrentProfile.SaveProfile();
                         break;
                     case 2: //delete
-                        ucPage pageNew = myPages[myPages.Count - 1];
                         DelPage(formPage);
                         myProfileMngr.CurrentProfile.RemovePage(formPage);
                         break;
@@ -635,7 +634,7 @@ namespace CylaZo
         {
             // The default name is built from the page count, so after a delete it can repeat a
             // name that already exists.
-            ucPage newPage = new ucPageGrid((System.Xml.XmlNode)myProfileMngr.CurrentProfile.NewPage("Page" + myProfileMngr.CurrentProfile.PageCount.ToString()), this);
+            ucPage newPage = new ucPageGrid(myProfileMngr.CurrentProfile.NewPage("Page" + myProfileMngr.CurrentProfile.PageCount.ToString()), this);
             AddPage(newPage);
 
             myConfigPage.InitForm(newPage, true);

@@ -12,13 +12,11 @@ namespace CylaZo
         public UdpExpedition(FDProfile profile, int key) : base(profile, key)
         {
             InitLists();
-            return;
         }
 
         public UdpExpedition(FDProfile profile, XmlElement srcElement) : base(profile, srcElement)
         {
             InitLists();
-            return;
         }
 
         void InitLists()
@@ -67,8 +65,6 @@ namespace CylaZo
                     check ^= recvData[i];
                 }
             }
-
-            return;
         }
 
         /// <summary>

@@ -135,8 +135,7 @@ namespace CylaZo
         /// </summary>
         public void UpdateVar(ucVar oldVar, ucVar newVar)
         {
-            int index;
-            index = myVars.IndexOf(oldVar);
+            int index = myVars.IndexOf(oldVar);
             if (index > -1)
             {
                 int childIndex = myPage.Controls.Children.IndexOf(oldVar);

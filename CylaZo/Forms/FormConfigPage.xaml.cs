@@ -127,8 +127,7 @@ namespace CylaZo.Forms
 
         void OnCanvasViewPaintSurface(object sender, SKPaintSurfaceEventArgs args)
         {
-            SkiaSharp.SKCanvas myCanvas = args.Surface.Canvas;
-            myConfigPage.PaintPreview(myCanvas);
+            myConfigPage.PaintPreview(args.Surface.Canvas);
         }
 
         void cmbType_SelectedIndexChanged(object sender, EventArgs e)
@@ -178,10 +177,9 @@ namespace CylaZo.Forms
 
             double heigth = heigthAux - MainStack.Padding.Bottom - MainStack.Padding.Top;
             double width = Width - MainStack.Width - PreviewStack.Padding.Right - PreviewStack.Padding.Left;
-            double widthAux;
             // Keeps the preview at the screen's aspect ratio, e.g. height 300 on a 1200x800 screen
             // gives width 450, then shrinks both if that exceeds the free width.
-            widthAux = heigth * Width / Height;
+            double widthAux = heigth * Width / Height;
             if (widthAux > width)
             {
                 widthAux = width;

@@ -27,7 +27,7 @@ namespace CylaZo.Forms
             // The timer fires every 500 ms for as long as OnTimer returns true, which is always.
             // It polls each connection for data and server replies, and it keeps running after the
             // page is popped.
-            Device.StartTimer(new TimeSpan(0, 0, 0, 0, 500), () => { return OnTimer(); });
+            Device.StartTimer(new TimeSpan(0, 0, 0, 0, 500), OnTimer);
             // FormConfigDataSource reports an added or edited connection here. A connection not
             // yet in the list is new: it is started, appended, and the server list is rebuilt. An
             // existing one is swapped in place so the row refreshes.
@@ -537,13 +537,13 @@ namespace CylaZo.Forms
                 await this.DisplayAlert("No selection", "Please, select a connection", "Ok");
                 return;
             }
-            DataConnection DC = ((DataConnection)lvDataSource.SelectedItem);
+            DataConnection DC = (DataConnection)lvDataSource.SelectedItem;
             if (!(await this.DisplayAlert("Are you sure?", "Do you want to delete the connection " + DC.ConnectionName + "?", "Yes", "No")))
             {
                 return;
             }
             DC.CloseConnection();
-            myDataSources.Remove((DataConnection)lvDataSource.SelectedItem);
+            myDataSources.Remove(DC);
             ListVelnonorServers();
         }
 
@@ -554,7 +554,7 @@ namespace CylaZo.Forms
                 await this.DisplayAlert("No selection", "Please, select a connection", "Ok");
                 return;
             }
-            FormConfigDataSource fFormDataSource = new FormConfigDataSource(((DataConnection)lvDataSource.SelectedItem), myProfile);
+            FormConfigDataSource fFormDataSource = new FormConfigDataSource((DataConnection)lvDataSource.SelectedItem, myProfile);
             await Navigation.PushModalAsync(new NavigationPage(fFormDataSource));
         }
 
@@ -565,7 +565,7 @@ namespace CylaZo.Forms
                 await this.DisplayAlert("No selection", "Please, select a connection", "Ok");
                 return;
             }
-            DataConnection DC = ((DataConnection)lvDataSource.SelectedItem);
+            DataConnection DC = (DataConnection)lvDataSource.SelectedItem;
             DC.AutoRunning = true;
             DC.InitConnection();
             // The status is set by hand after InitConnection, so InitForm will not initialise this
@@ -585,7 +585,7 @@ namespace CylaZo.Forms
                 await this.DisplayAlert("No selection", "Please, select a connection", "Ok");
                 return;
             }
-            DataConnection DC = ((DataConnection)lvDataSource.SelectedItem);
+            DataConnection DC = (DataConnection)lvDataSource.SelectedItem;
             DC.AutoRunning = false;
             // AutoRunning is cleared before closing, and the status is set to 0 so the row and
             // InitForm treat the source as stopped.

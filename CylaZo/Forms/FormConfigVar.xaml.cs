@@ -181,7 +181,7 @@ namespace CylaZo.Forms
         private void OnPanelSizeChanged(object sender, EventArgs e)
         {
             // To control the height when rotating the device, preserving the proportion
-            panelVar.HeightRequest = ((double)panelVar.Width * myVar.Height) / myVar.Width;
+            panelVar.HeightRequest = (panelVar.Width * myVar.Height) / myVar.Width;
         }
 
         #region Eventos

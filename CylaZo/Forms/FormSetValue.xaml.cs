@@ -55,7 +55,7 @@ namespace CylaZo.Forms
                     layDetails.Children.Add(b);
                 }
 
-                chkSave.IsToggled = ((ucVarSelect)myVar).IsSave;
+                chkSave.IsToggled = sel.IsSave;
                 Title = "Select a new value";
             }
         }

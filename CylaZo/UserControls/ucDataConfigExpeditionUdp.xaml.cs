@@ -35,7 +35,6 @@ namespace CylaZo.UserControls
             base.OnTimer();
 
             lblUdpIn.Text = myDataSource.DataString;
-            _ = myDataSource.ConnectionStatus;
         }
 
         public override bool SaveValues()

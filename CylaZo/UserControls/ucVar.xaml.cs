@@ -66,8 +66,7 @@ namespace CylaZo.UserControls
                 myTextScale = 1.0;
                 try
                 {
-                    XmlElement xmlText = (XmlElement)VarXml;
-                    myTextScale = Convert.ToSingle(xmlText.GetAttribute("TextScale"));
+                    myTextScale = Convert.ToSingle(myXmlVar.GetAttribute("TextScale"));
                 }
                 catch { }
                 try

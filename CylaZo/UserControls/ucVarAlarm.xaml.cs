@@ -66,14 +66,14 @@ namespace CylaZo.UserControls
             {
                 double sec = Convert.ToDouble(sSec);
                 int iMin = (int)(sec / 60.0);
-                int iHour = (int)(iMin / 60);
-                int iSec = (int)(sec - (double)(iMin * 60));
+                int iHour = iMin / 60;
+                int iSec = (int)(sec - iMin * 60);
                 iMin -= (iHour * 60);
 
                 // Packs h, m and s into one number so the "00:00:00" format inserts the colons.
                 // For example, 3725 s gives 1, 2 and 5, which becomes 10205 and is shown as
                 // "01:02:05".
-                sec = (double)(iHour * 10000) + (iMin * 100.0) + iSec;
+                sec = iHour * 10000 + iMin * 100.0 + iSec;
                 return sec.ToString("00:00:00");
             }
             catch

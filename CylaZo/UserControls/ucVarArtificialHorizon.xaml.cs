@@ -139,10 +139,10 @@ namespace CylaZo.UserControls
 		    {
 			    Color = Color.White.ToSKColor(),
 			    Typeface = SKTypeface.FromFamilyName("Arial", SKFontStyle.Normal),
-			    TextSize = (float)12.0F
+			    TextSize = 12.0F
 		    };
 
-		    base.VarPicture.BackgroundColor = Color.Aqua;
+		    VarPicture.BackgroundColor = Color.Aqua;
 
 		    // The paints must exist before LoadAttributes and any resize, because OnResize writes
 		    // into them.
@@ -234,7 +234,7 @@ namespace CylaZo.UserControls
 				// The sea line is drawn at yOffset + myMaxSize with a stroke of twice myMaxSize.
 				// Its upper edge therefore sits exactly on the horizon and it reaches myMaxSize*2
 				// below it, which covers the view at any roll.
-				mySeaPaint.StrokeWidth = (float)(myMaxSize * 2);
+				mySeaPaint.StrokeWidth = myMaxSize * 2;
 
 				float arcFakeSize = (float)(myMinSize*0.9);
 				myRectArc.Left = (float)(VarWidth-arcFakeSize) / 2.0F;
@@ -263,18 +263,18 @@ namespace CylaZo.UserControls
 				    r.Location = new SKPoint(((float)VarWidth - myMinSize) / 2.0F, ((float)VarHeight - myMinSize) / 2.0F);
 
 				    //ancho del stroke, en base a los mínimos y máximos!
-                    myPatchPaint.StrokeWidth = (float)(myMaxSize - myMinSize);
+                    myPatchPaint.StrokeWidth = myMaxSize - myMinSize;
 
 				    // The patches are placed beside this size's square, so it is set first.
 				    myContourRect.SetRect(r, rad, rad);
 				    ResizePatches();
-				    myWinWidth = (float)(myMinSize - myMinFrame);
-				    myWinHeight = (float)(myMinSize - myMinFrame);
+				    myWinWidth = myMinSize - myMinFrame;
+				    myWinHeight = myMinSize - myMinFrame;
 				}
 				else if (myFrameShape == FrameShape.CIRCLE)
 				{
-					myWinWidth = (float)(myMinSize - myMinFrame);
-					myWinHeight = (float)(myMinSize - myMinFrame);
+					myWinWidth = myMinSize - myMinFrame;
+					myWinHeight = myMinSize - myMinFrame;
 				}
 
 				//amplitud vertical total puesta en canvas: myWinHeight
@@ -362,7 +362,7 @@ namespace CylaZo.UserControls
 			//la traslación del eje de pitch (el Y).
 			//todo en coordenadas escena, porque la rotacion
 			//del Roll tambien se hace en scena.
-			double yOffset = (double)VarHeight / 2.0 + myPixPerDeg_Pitch * myPitchValue;
+			double yOffset = VarHeight / 2.0 + myPixPerDeg_Pitch * myPitchValue;
 			
 			//grabo el estado sin muiltiplicar la rotacion del roll.			
 			varCanvas.Save();
@@ -377,9 +377,9 @@ namespace CylaZo.UserControls
 			varCanvas.DrawLine(p1, p2, mySeaPaint);
 
 			p1.X = (float)-VarWidth;
-			p1.Y = (float)(yOffset);
+			p1.Y = (float)yOffset;
 			p2.X = (float)VarWidth * 2F;
-			p2.Y = (float)(yOffset);
+			p2.Y = (float)yOffset;
 			varCanvas.DrawLine(p1, p2, myThickLinePaint);			
 			
 			DrawPitchLines(varCanvas, yOffset);
@@ -416,8 +416,8 @@ namespace CylaZo.UserControls
 				// back to frameWidth. The inner edge of the ring is at radius - width/2 =
 				// (myMinSize - myMinFrame)/2. That matches the window size set for CIRCLE, and the
 				// outer edge covers the corners out to myMaxSize.
-				myContourPaint.StrokeWidth = (float)myMinFrame / 2.0F + (float)myMaxSize;
-				varCanvas.DrawCircle((float)VarWidth/2.0F, (float)VarHeight/2.0F, (float)(myMinSize+myMaxSize-myMinFrame/2.0F)/2.0F,myContourPaint);
+				myContourPaint.StrokeWidth = myMinFrame / 2.0F + myMaxSize;
+				varCanvas.DrawCircle((float)VarWidth/2.0F, (float)VarHeight/2.0F, (myMinSize+myMaxSize-myMinFrame/2.0F)/2.0F,myContourPaint);
 		        return;
 		    }
 		}
@@ -433,7 +433,7 @@ namespace CylaZo.UserControls
 			}
 
 			//algo para dibujar las rayas de Roll: fijo cada 10, dibujadas abajo del arco.
-			delta = (double)VarHeight / 25.0; //le pongo 5 lineas arriba y abajo para el eje de roll.
+			delta = VarHeight / 25.0; //le pongo 5 lineas arriba y abajo para el eje de roll.
 			varCanvas.Save();
 			// Start at -50 and add 10 before each of the 9 ticks, so the ticks fall at -40..+40
 			// around the top, inside the 230..310 arc.
@@ -467,12 +467,12 @@ namespace CylaZo.UserControls
 					p2.X = (float)(VarWidth / 2.0 + xDelta);
 					p2.Y = p1.Y;
 					varCanvas.DrawLine(p1, p2, myThickLinePaint);
-					string s = (Math.Abs(a1 * 10)).ToString();
+					string s = Math.Abs(a1 * 10).ToString();
 
 					// Moving the baseline down by TextSize / 3 roughly centres the digits on the
 					// line.
-					varCanvas.DrawText(s, (float)p1.X - 5F - myRectLabels.Width, (float)(p2.Y + myTextPaint.TextSize / 3F), myTextPaint);
-					varCanvas.DrawText(s, (float)p2.X + 5F, (float)(p2.Y + myTextPaint.TextSize / 3F), myTextPaint);
+					varCanvas.DrawText(s, p1.X - 5F - myRectLabels.Width, p2.Y + myTextPaint.TextSize / 3F, myTextPaint);
+					varCanvas.DrawText(s, p2.X + 5F, p2.Y + myTextPaint.TextSize / 3F, myTextPaint);
 				}
 			}
 
@@ -502,7 +502,7 @@ namespace CylaZo.UserControls
 			// The cast truncates toward zero. With VarValueDouble 123 you get startGrade 78,
 			// indexIni 7 and startDelta 8, so ticks stay on multiples of 10 as the heading slides.
 			int indexIni = (int)(startGrade / 10.0);
-			double startDelta = startGrade - (double)(indexIni * 10);
+			double startDelta = startGrade - indexIni * 10;
 
 			//son dos bordes a cada lado, de 10° cada uno, los de 45+ y 45- son fijos,
 			//y dibujados en la primera y última posición fija.
@@ -528,7 +528,7 @@ namespace CylaZo.UserControls
 				if (e >= 360) e -= 360;
 
 				string s = e.ToString();
-				varCanvas.DrawText(s, p2.X , (float)(p2.Y + myTextPaint.TextSize), myTextPaint);
+				varCanvas.DrawText(s, p2.X , p2.Y + myTextPaint.TextSize, myTextPaint);
 					
 			}
 		}
@@ -537,7 +537,7 @@ namespace CylaZo.UserControls
 		{
 			// Body part sizes follow LabelSize only, not VarTextScale, unlike the label text.
 			float size = (float)(LabelSize * 0.3); //set size of pitch arc.
-			float size2 = (float)size / 2.0F;
+			float size2 = size / 2.0F;
 			
 			//piramide porta ruedos:
 			SKPath path = new SKPath();
@@ -598,7 +598,7 @@ namespace CylaZo.UserControls
 			varCanvas.RotateDegrees((float)(myTgtRollValue+myRollValue), (float)VarWidth / 2.0F, (float)VarHeight / 2.0F);
 
 			float size = (float)(LabelSize * 0.3); //set size of pitch arc.
-			float size2 = (float)size / 2.0F;
+			float size2 = size / 2.0F;
 		    //piramide porta ruedos:
 			SKPath path = new SKPath();
 			path.MoveTo((float)VarWidth / 2.0F, myRectArc.Top);

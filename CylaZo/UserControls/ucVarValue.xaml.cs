@@ -71,8 +71,8 @@ namespace CylaZo.UserControls
         public void SetClockSec()
         {
             double Aux = VarValueDouble;
-            int Min = (int)((Aux) / 60.0);
-            int Hor = ((int)Min) / 60;
+            int Min = (int)(Aux / 60.0);
+            int Hor = Min / 60;
             int Sec = (int)(Aux - Min * 60);
             Min -= Hor * 60;
             // Hours appear only when nonzero; under an hour, 125 s shows "02:05".
