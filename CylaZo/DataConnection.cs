@@ -35,7 +35,7 @@ namespace CylaZo {
         private string myConnectionName;
         readonly public System.Globalization.NumberFormatInfo NumberFormat;
         public int ConnectionStatus;
-        private int myPrevConnetionStatus;
+        private int myPrevConnectionStatus;
         public string Message;
         private int myChkCount;
         private int mySourceType;
@@ -111,11 +111,11 @@ namespace CylaZo {
             CloseConnection();
             if (myAutoRunning == false) {
                 ConnectionStatus = 0;   // 0: Stopped, 1: Running 2: No Data, 3: Not registered
-                myPrevConnetionStatus = 0;
+                myPrevConnectionStatus = 0;
                 return;
             }
             ConnectionStatus = 1;
-            myPrevConnetionStatus = 1;
+            myPrevConnectionStatus = 1;
             myChkCount = 0;
             myThread = new Thread(new ThreadStart(ThreadUDP));
             myRunning = true;
@@ -370,8 +370,8 @@ namespace CylaZo {
             get {
                 // Returns true once per change while recording the new status, and false while the
                 // status stays the same.
-                if (myPrevConnetionStatus != ConnectionStatus) {
-                    myPrevConnetionStatus = ConnectionStatus;
+                if (myPrevConnectionStatus != ConnectionStatus) {
+                    myPrevConnectionStatus = ConnectionStatus;
                     return true;
                 }
                 return false;

@@ -865,7 +865,7 @@ namespace CylaZo
             get { return myProfileMngr.MainForm; }
         }
 
-        public XmlDocument XMlProfile
+        public XmlDocument XmlProfile
         {
             get { return myXMLDocument; }
         }

@@ -500,7 +500,7 @@ namespace CylaZo
         //Timer - check incoming data and update the title colors, keeps running while myRunningTimer is true
         private bool OnTimer()
         {                
-            bool bReceivedData = false;
+            bool bNoData = false;
 
             //Check for data received
             for (int i = 0; i < myProfileMngr.CurrentProfile.DataSourceList.Count; i++)
@@ -509,7 +509,7 @@ namespace CylaZo
                 // several sources, one silent source is enough to turn the title red.
                 if (!myProfileMngr.CurrentProfile.DataSourceList[i].CheckIncomingData())
                 {
-                    bReceivedData = true;
+                    bNoData = true;
                 }
             }
 
@@ -526,7 +526,7 @@ namespace CylaZo
                 lbName.TextColor = Color.White;
 
                 //No alarm - Page title       
-                if (bReceivedData)
+                if (bNoData)
                 {
                     lbName.BackgroundColor = Color.Red;
                 }
@@ -621,11 +621,11 @@ namespace CylaZo
         //Menu for lock configuration
         private async void MenuLock_Clicked(object sender, EventArgs e)
         {
-            string sButton = "";
-            if (Device.RuntimePlatform == "UWP") sButton = "To unlock, double click on any variable"; //Windows
-            if (Device.RuntimePlatform == "Android") sButton = "To unlock, press the VOLUME DOWN button for more than 3 seconds"; //Android
-            if (Device.RuntimePlatform == "iOS") sButton = "To unlock, press twice the VOLUME UP or the VOLUME DOWN buttons"; //IOS
-            await DisplayAlert("", sButton, "Ok");
+            string sMessage = "";
+            if (Device.RuntimePlatform == "UWP") sMessage = "To unlock, double click on any variable"; //Windows
+            if (Device.RuntimePlatform == "Android") sMessage = "To unlock, press the VOLUME DOWN button for more than 3 seconds"; //Android
+            if (Device.RuntimePlatform == "iOS") sMessage = "To unlock, press twice the VOLUME UP or the VOLUME DOWN buttons"; //IOS
+            await DisplayAlert("", sMessage, "Ok");
             Locked = true;
         }
 

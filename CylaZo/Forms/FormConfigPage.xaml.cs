@@ -164,28 +164,28 @@ namespace CylaZo.Forms
 
         private void OnPreviewSizeChanged(object sender, EventArgs e)
         {
-            double heigthAux = 0;
+            double heightAux = 0;
             for (int i = 0; i < MainStack.Children.Count; i++)
             {
-                heigthAux += MainStack.Children[i].Height;
-                heigthAux += MainStack.Padding.Bottom;
+                heightAux += MainStack.Children[i].Height;
+                heightAux += MainStack.Padding.Bottom;
             }
             // The loop adds one padding gap after every child; removing one leaves gaps only
             // between children.
-            heigthAux -= MainStack.Padding.Bottom;
-            FirstRow.Height = heigthAux;
+            heightAux -= MainStack.Padding.Bottom;
+            FirstRow.Height = heightAux;
 
-            double heigth = heigthAux - MainStack.Padding.Bottom - MainStack.Padding.Top;
+            double height = heightAux - MainStack.Padding.Bottom - MainStack.Padding.Top;
             double width = Width - MainStack.Width - PreviewStack.Padding.Right - PreviewStack.Padding.Left;
             // Keeps the preview at the screen's aspect ratio, e.g. height 300 on a 1200x800 screen
             // gives width 450, then shrinks both if that exceeds the free width.
-            double widthAux = heigth * Width / Height;
+            double widthAux = height * Width / Height;
             if (widthAux > width)
             {
                 widthAux = width;
-                heigth = width * Height / Width;
+                height = width * Height / Width;
             }
-            pictureBox1.HeightRequest = heigth;
+            pictureBox1.HeightRequest = height;
             pictureBox1.WidthRequest = widthAux;
 
         }

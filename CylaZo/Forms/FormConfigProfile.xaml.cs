@@ -147,7 +147,7 @@ namespace CylaZo.Forms
                                             return;
                                         }
                                         byte[] bNetFrame = myChosenServer.PDAComm.CodeFrame(FrameType.FRSFP, myFM.LocalHost,
-                                            myProfile.ProfileName, myProfile.XMlProfile.InnerXml);
+                                            myProfile.ProfileName, myProfile.XmlProfile.InnerXml);
                                         myChosenServer.Send(bNetFrame);
                                         myChosenServer = null;
                                     });
@@ -155,7 +155,7 @@ namespace CylaZo.Forms
                                 else
                                 {
                                     byte[] bNetFrame = myChosenServer.PDAComm.CodeFrame(FrameType.FRSFP, myFM.LocalHost,
-                                        myProfile.ProfileName, myProfile.XMlProfile.InnerXml);
+                                        myProfile.ProfileName, myProfile.XmlProfile.InnerXml);
                                     myChosenServer.Send(bNetFrame);
                                     myChosenServer = null;
                                 }

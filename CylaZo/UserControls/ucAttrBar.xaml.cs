@@ -201,13 +201,13 @@ namespace CylaZo.UserControls
             Grid.SetColumn(eValue, 0);
             grdColors.Children.Add(eValue);
 
-            Frame l2 = new Frame();
-            l2.HeightRequest = 10;
-            l2.BorderColor = Color.Black;
-            l2.BackgroundColor = col;
-            Grid.SetRow(l2, grdColors.RowDefinitions.Count - 1);
-            Grid.SetColumn(l2, 1);
-            grdColors.Children.Add(l2);
+            Frame frColor = new Frame();
+            frColor.HeightRequest = 10;
+            frColor.BorderColor = Color.Black;
+            frColor.BackgroundColor = col;
+            Grid.SetRow(frColor, grdColors.RowDefinitions.Count - 1);
+            Grid.SetColumn(frColor, 1);
+            grdColors.Children.Add(frColor);
 
             TapGestureRecognizer tgr = new TapGestureRecognizer();
             tgr.Tapped += (s, ev) =>
@@ -216,7 +216,7 @@ namespace CylaZo.UserControls
                 chooseColor.Title = "";
                 Navigation.PushModalAsync(new NavigationPage(chooseColor));
             };
-            l2.GestureRecognizers.Add(tgr);
+            frColor.GestureRecognizers.Add(tgr);
         }
 
 

@@ -209,35 +209,35 @@ namespace CylaZo.UserControls
         /// </summary>
         private void NewRow(int i)
         {
-            Picker nNumElem1 = new Picker();
-            Picker nNumSize1 = new Picker();
-            nNumElem1.WidthRequest = myPickerWidth;
-            nNumSize1.WidthRequest = myPickerWidth;
-            nNumElem1.Title = "N.Elements Row " + (i + 1);
-            nNumSize1.Title = "Height Row " + (i + 1);
-            nNumElem1.BackgroundColor = Color.LightYellow;
-            nNumSize1.BackgroundColor = Color.LightBlue;
-            StackLayout Stack = new StackLayout();
+            Picker nNumElem = new Picker();
+            Picker nNumSize = new Picker();
+            nNumElem.WidthRequest = myPickerWidth;
+            nNumSize.WidthRequest = myPickerWidth;
+            nNumElem.Title = "N.Elements Row " + (i + 1);
+            nNumSize.Title = "Height Row " + (i + 1);
+            nNumElem.BackgroundColor = Color.LightYellow;
+            nNumSize.BackgroundColor = Color.LightBlue;
+            StackLayout nStack = new StackLayout();
 
-            Stack.Orientation = StackOrientation.Horizontal;
+            nStack.Orientation = StackOrientation.Horizontal;
             for (int j = 0; j < 10; j++)
             {
-                nNumElem1.Items.Add((j + 1).ToString());
-                nNumSize1.Items.Add((j + 1).ToString());
+                nNumElem.Items.Add((j + 1).ToString());
+                nNumSize.Items.Add((j + 1).ToString());
             }
-            nNumElem1.SelectedIndexChanged += ucConfigPageColumns_ValueChanged;
-            nNumSize1.SelectedIndexChanged += ucConfigPageColumns_ValueChanged;
-            Stack.Children.Add(nNumElem1);
-            Stack.Children.Add(nNumSize1);
-            ConfigPageCols.Children.Add(Stack);
-            myNumElemList.Add(nNumElem1);
-            myNumSizeList.Add(nNumSize1);
+            nNumElem.SelectedIndexChanged += ucConfigPageColumns_ValueChanged;
+            nNumSize.SelectedIndexChanged += ucConfigPageColumns_ValueChanged;
+            nStack.Children.Add(nNumElem);
+            nStack.Children.Add(nNumSize);
+            ConfigPageCols.Children.Add(nStack);
+            myNumElemList.Add(nNumElem);
+            myNumSizeList.Add(nNumSize);
             myNumVarSList.Add(new List<Picker>());
-            myStackLayouts.Add(Stack);
+            myStackLayouts.Add(nStack);
             // The change events fire here. Once loading has finished, they create the row's first
             // width picker.
-            nNumElem1.SelectedItem = "1";
-            nNumSize1.SelectedItem = "1";
+            nNumElem.SelectedItem = "1";
+            nNumSize.SelectedItem = "1";
         }
 
         private void DelRow()
@@ -246,21 +246,21 @@ namespace CylaZo.UserControls
             // width pickers and its layout.
             if (myNumElemList.Count > 1)
             {
-                Picker nNumElem1 = myNumElemList[myNumElemList.Count - 1];
-                Picker nNumSize1 = myNumSizeList[myNumSizeList.Count - 1];
-                Picker nNumVarS1 = null;
+                Picker nNumElem = myNumElemList[myNumElemList.Count - 1];
+                Picker nNumSize = myNumSizeList[myNumSizeList.Count - 1];
+                Picker nNumVarS = null;
                 List<Picker> nNumVarSList = myNumVarSList[myNumVarSList.Count - 1];
-                StackLayout Stack = myStackLayouts[myStackLayouts.Count - 1];
+                StackLayout nStack = myStackLayouts[myStackLayouts.Count - 1];
                 for (int j = nNumVarSList.Count; j > 0; j--)
                 {
-                    nNumVarS1 = nNumVarSList[j - 1];
-                    nNumVarSList.Remove(nNumVarS1);
+                    nNumVarS = nNumVarSList[j - 1];
+                    nNumVarSList.Remove(nNumVarS);
                 }
-                myNumElemList.Remove(nNumElem1);
-                myNumSizeList.Remove(nNumSize1);
+                myNumElemList.Remove(nNumElem);
+                myNumSizeList.Remove(nNumSize);
                 myNumVarSList.Remove(nNumVarSList);
-                myStackLayouts.Remove(Stack);
-                ConfigPageCols.Children.Remove(Stack);
+                myStackLayouts.Remove(nStack);
+                ConfigPageCols.Children.Remove(nStack);
             }
         }
 
@@ -270,25 +270,25 @@ namespace CylaZo.UserControls
         /// </summary>
         private void NewVarSize(int i, int j, int iVarS)
         {
-            Picker nNumVarS1 = new Picker();
-            nNumVarS1.WidthRequest = myPickerWidth;
-            nNumVarS1.Title = "Width Elem " + (j + 1);
-            nNumVarS1.BackgroundColor = Color.LightGreen;
-            for (int i2 = 0; i2 < 10; i2++)
+            Picker nNumVarS = new Picker();
+            nNumVarS.WidthRequest = myPickerWidth;
+            nNumVarS.Title = "Width Elem " + (j + 1);
+            nNumVarS.BackgroundColor = Color.LightGreen;
+            for (int k = 0; k < 10; k++)
             {
-                nNumVarS1.Items.Add((i2 + 1).ToString());
+                nNumVarS.Items.Add((k + 1).ToString());
             }
-            nNumVarS1.SelectedItem = iVarS.ToString();
-            nNumVarS1.SelectedIndexChanged += ucConfigPageColumns_ValueChanged;
-            myStackLayouts[i].Children.Add(nNumVarS1);
-            myNumVarSList[i].Add(nNumVarS1);
+            nNumVarS.SelectedItem = iVarS.ToString();
+            nNumVarS.SelectedIndexChanged += ucConfigPageColumns_ValueChanged;
+            myStackLayouts[i].Children.Add(nNumVarS);
+            myNumVarSList[i].Add(nNumVarS);
         }
 
         private void ucConfigPageColumns_ValueChanged(object sender, System.EventArgs e)
         {
             if (myIsInit)
             {
-                Picker nNumVarS1 = null;
+                Picker nNumVarS = null;
                 for (int i = 0; i < myNumVarSList.Count; i++)
                 {
                     // Adds or removes width pickers from the end so each row holds as many as its
@@ -299,9 +299,9 @@ namespace CylaZo.UserControls
                     }
                     while (myNumVarSList[i].Count > Convert.ToInt32(myNumElemList[i].SelectedItem))
                     {
-                        nNumVarS1 = myNumVarSList[i][myNumVarSList[i].Count - 1];
-                        myStackLayouts[i].Children.Remove(nNumVarS1);
-                        myNumVarSList[i].Remove(nNumVarS1);
+                        nNumVarS = myNumVarSList[i][myNumVarSList[i].Count - 1];
+                        myStackLayouts[i].Children.Remove(nNumVarS);
+                        myNumVarSList[i].Remove(nNumVarS);
                     }
                 }
                 PictureBox.InvalidateSurface();

@@ -164,13 +164,13 @@ namespace CylaZo.UserControls
         /// </summary>
         private void btApply_Click(object sender, EventArgs e)
         {
-            int i;
+            int port;
 
             // Get the entered port & verify it's valid.
-            int.TryParse(txtPort.Text, out i);
-            // TryParse leaves i at 0 on bad text, so empty or non-numeric input falls into this
+            int.TryParse(txtPort.Text, out port);
+            // TryParse leaves port at 0 on bad text, so empty or non-numeric input falls into this
             // range check and is rejected with the rest.
-            if ((i < 1024) || (i > 65535))
+            if ((port < 1024) || (port > 65535))
             {
                 if (DisplayPage!=null)
                     DisplayPage.DisplayAlert("Udp Port error", "Please enter a valid UDP port number between 1024 and 65535", "OK");
@@ -185,7 +185,7 @@ namespace CylaZo.UserControls
             {
                 // The port must be unique within the profile; comparing against every source
                 // except this one means reapplying the current port is allowed.
-                if ((myDS.Port == i) && (myDS != myDataSource))
+                if ((myDS.Port == port) && (myDS != myDataSource))
                 {
                     if (DisplayPage != null)
                         DisplayPage.DisplayAlert("Udp Port error", "This port is already in use", "OK");
@@ -195,8 +195,8 @@ namespace CylaZo.UserControls
             }
 
             // Writes the parsed value back, so input like "05000" shows as "5000".
-            txtPort.Text = i.ToString();
-            myDataSource.Port = i;
+            txtPort.Text = port.ToString();
+            myDataSource.Port = port;
             // Cleared before InitConnection so OnTimer sees a count mismatch and rebuilds the list
             // from fresh search results.
             myDataSource.PDAComm.AllDevices.Clear();

@@ -16,8 +16,8 @@ namespace CylaZo.UserControls
         SKPaint myValuePaint;
         SKPoint myAliasPoint;
         SKPoint myValuePoint;
-        int mySize1;
-        int mySize2;
+        int myAliasHeight;
+        int myValueHeight;
         int myTop;
         int myLeft;
         int myNumOptions;
@@ -97,11 +97,11 @@ namespace CylaZo.UserControls
                 myOptions = new List<string>();
                 for (int j = 0; j < myMaxNumOptions; j++)
                 {
-                    string Aux2 = myVarElement.GetAttribute("Option" + (j + 1));
-                    myOptions.Add(Aux2);
+                    string sOption = myVarElement.GetAttribute("Option" + (j + 1));
+                    myOptions.Add(sOption);
                     // An empty or absent attribute falls back to its own placeholder name, e.g.
                     // index 2 becomes "Option3".
-                    if (Aux2 == "")
+                    if (sOption == "")
                     {
                         myOptions[j] = "Option" + (j + 1);
                     }
@@ -217,8 +217,8 @@ namespace CylaZo.UserControls
                 this.myValuePoint.X = (float)VarWidth / 2;
                 this.myValuePoint.Y = (float)myAliasTop;
 
-                mySize1 = Convert.ToInt32(myAliasPerc);
-                mySize2 = Convert.ToInt32(myValuePerc);
+                myAliasHeight = Convert.ToInt32(myAliasPerc);
+                myValueHeight = Convert.ToInt32(myValuePerc);
                 myTop = Convert.ToInt32(myAliasTop);
                 myLeft = Convert.ToInt32(myValuePoint.X);
             }

@@ -15,8 +15,8 @@ namespace CylaZo.UserControls
         SKPaint myValuePaint;
         SKPoint myAliasPoint;
         SKPoint myValuePoint;
-        int mySize1;
-        int mySize2;
+        int myAliasHeight;
+        int myValueHeight;
         int myTop;
         int myLeft;
         bool myIsSave;
@@ -165,8 +165,8 @@ namespace CylaZo.UserControls
                 this.myValuePoint.X = (float)VarWidth / 2;
                 this.myValuePoint.Y = (float)myAliasTop;
 
-                mySize1 = Convert.ToInt32(myAliasPerc);
-                mySize2 = Convert.ToInt32(myValuePerc);
+                myAliasHeight = Convert.ToInt32(myAliasPerc);
+                myValueHeight = Convert.ToInt32(myValuePerc);
                 myTop = Convert.ToInt32(myAliasTop);
                 myLeft = Convert.ToInt32(myValuePoint.X);
             }

@@ -53,7 +53,7 @@ namespace CylaZo.Tests
                 Assert.Contains("Label 'Wind (Default)'", app.Do("tap OK"));
                 Assert.Equal(new[] { "Page1", "Wind", "Third" }, Enumerable.Range(0, 3).Select(app.Main.NameOfPage));
                 Assert.Contains("Label 'Third (Default)'", app.Do("tap Next"));
-                Assert.Equal("2", app.Profile.XMlProfile.DocumentElement["Pages"].ChildNodes[1].Attributes["TYPE"].Value);
+                Assert.Equal("2", app.Profile.XmlProfile.DocumentElement["Pages"].ChildNodes[1].Attributes["TYPE"].Value);
             }
         }
 
@@ -138,7 +138,7 @@ namespace CylaZo.Tests
 
                 Assert.Equal(2, app.Tiles().Count);
                 Assert.All(app.Tiles(), t => Assert.Equal(new[] { Color.Black, Color.White }, new[] { t.VarBackColor, t.VarForeColor }));
-                Assert.All(app.Profile.XMlProfile.DocumentElement["Pages"].ChildNodes[1].SelectNodes("*/Var0").Cast<System.Xml.XmlElement>(), v =>
+                Assert.All(app.Profile.XmlProfile.DocumentElement["Pages"].ChildNodes[1].SelectNodes("*/Var0").Cast<System.Xml.XmlElement>(), v =>
                 {
                     Assert.Equal(new[] { "#FF808080", "#FFFFFFFF", "#FF000000", "" },
                         new[] { "BorderColor", "BackColor", "ForeColor", "BackNightColor" }.Select(v.GetAttribute));

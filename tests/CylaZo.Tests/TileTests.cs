@@ -99,7 +99,7 @@ namespace CylaZo.Tests
                     app.Do("doubletap " + app.Number("ucVarSelect"));
                     app.Do("tap Config Variable");
                     app.Do("tap Save");
-                    Assert.Contains("NumOptions=\"" + (count == "x" ? 2 : 10) + "\"", app.Profile.XMlProfile.OuterXml);
+                    Assert.Contains("NumOptions=\"" + (count == "x" ? 2 : 10) + "\"", app.Profile.XmlProfile.OuterXml);
                 }
             }
         }
