@@ -75,19 +75,19 @@ namespace CylaZo
             MessagingCenter.Subscribe<FormConfigPage, Object[]>(this, "ConfigPage", (sender, args) =>
             {
                 ucPage formPage = (ucPage)args[0];
-                // args[0] is the page that was edited and args[1] is the action code: 0 new, 1
-                // edited, 2 delete. Case 0 assumes the new page is last in myPages, since
-                // menuNewPage_Click appends it.
+                // args[0] is the page that was edited and args[1] is the action code: RET_MODIFY
+                // new, RET_OK edited, RET_CANCEL delete. RET_MODIFY assumes the new page is last in
+                // myPages, since menuNewPage_Click appends it.
                 switch ((int)args[1])
                 {
-                    case 0: //is new
+                    case FormConfigPage.RET_MODIFY: //is new
                         PageToFront(myPages.Count - 1);
                         myProfileMngr.CurrentProfile.SaveProfile();
                         break;
-                    case 1:
+                    case FormConfigPage.RET_OK:
                         myProfileMngr.CurrentProfile.SaveProfile();
                         break;
-                    case 2: //delete
+                    case FormConfigPage.RET_CANCEL: //delete
                         DelPage(formPage);
                         myProfileMngr.CurrentProfile.RemovePage(formPage);
                         break;

@@ -9,10 +9,10 @@ namespace CylaZo.Forms
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FormConfigPage : ContentPage
     {
-        private const int RET_NONE = -1;
-        private const int RET_MODIFY = 0;
-        private const int RET_OK = 1;
-        private const int RET_CANCEL = 2;
+        public const int RET_NONE = -1;
+        public const int RET_MODIFY = 0;
+        public const int RET_OK = 1;
+        public const int RET_CANCEL = 2;
 
         private ucPage myPage;
         private ucPage myAuxPage;
