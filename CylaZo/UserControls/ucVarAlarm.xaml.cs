@@ -8,7 +8,6 @@ using System.Xml;
 
 namespace CylaZo.UserControls
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public class VelnonorAlarm
     {
         public string StartTime;
@@ -22,6 +21,7 @@ namespace CylaZo.UserControls
         public string Avg;
         public bool Updated;
     }
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ucVarAlarm : ucVar
     {
         #region Members
